@@ -1,0 +1,217 @@
+using System;
+using System.Runtime.InteropServices;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.Outlook;
+using Microsoft.Office.Interop.Word;
+using IOutlookApplication = Microsoft.Office.Interop.Outlook.Application;
+using IWordApplication = Microsoft.Office.Interop.Word.Application;
+
+namespace MiraTia.Outlook.CmdBar
+{
+	/// <summary>
+	/// Helper class for managing a Word mail system menu popup.
+	/// </summary>
+	internal class OLWordMailMenuPopupImpl : OLMenuPopupImpl, IOLObject
+	{
+		/// <summary>
+		/// Not assigned in this class, so methods that use it need it set first.
+		/// </summary>
+		private IWordApplication wordApp;
+		private int wordMailCount = 0;
+		private bool isActive;
+
+		public OLWordMailMenuPopupImpl(OLMenuPopup owner)
+			: base(owner)
+		{
+		}
+
+        /// <summary>
+        /// Only marks the popup active; setVisible and setEnabled do nothing until then.
+        /// </summary>
+        void IOLObject.Activate(Inspector inspector)
+        {
+            isActive = true;
+        }
+
+        void IOLObject.Deactivate(Inspector inspector)
+        {
+        }
+
+        protected override void DoDeleteMenuPopup()
+        {
+			// FindControl can return null when no control has the tag, and Delete would then fail.
+			CommandBarControl oControl = FindControlObj();
+			oControl.Delete(true);
+			Marshal.ReleaseComObject(oControl);
+		}
+
+		/// <summary>
+		/// Hides the popup and marks it inactive when the active window's envelope is no longer
+		/// shown.
+		/// </summary>
+		private void DocumentChange()
+		{
+			Window win = wordApp.ActiveWindow;
+			try
+			{
+				if (!win.EnvelopeVisible)
+				{
+					// The envelope was closed without a CommandBarClose event,
+					// so the popup is hidden and marked inactive here.
+					Visible = false;
+					isActive = false;
+				}
+			}
+			finally
+			{
+				Marshal.ReleaseComObject(win);
+			}
+		}
+
+		/// <summary>
+		/// Searches the active menu bar recursively by tag; the result must be released by the
+		/// caller.
+		/// </summary>
+		private CommandBarControl FindControlObj()
+		{
+			CommandBars commandBars = wordApp.CommandBars;
+			try
+			{
+				CommandBar mainMenu = commandBars.ActiveMenuBar;
+				try
+				{
+					return mainMenu.FindControl(
+						Type.Missing,
+						Type.Missing,
+						tag,
+						Type.Missing,
+						true
+						);
+				}
+				finally
+				{
+					Marshal.ReleaseComObject(mainMenu);
+				}
+			}
+			finally
+			{
+				Marshal.ReleaseComObject(commandBars);
+			}
+		}
+
+		/// <summary>
+		/// Saves the current customization context and switches it to the Normal template so the
+		/// control is found and changed there.
+		/// </summary>
+		private CommandBarControl GetControlObj(out object context)
+		{
+			try
+			{
+				// Reading this property can throw; null then means nothing is restored later.
+				context = wordApp.CustomizationContext;
+			}
+			catch
+			{
+				// undocument Word property
+				// accessing will cause any exceptions
+				context = null;
+			}
+
+			Template normalTemplate = wordApp.NormalTemplate;
+			try
+			{
+				// The template reference is released right after it is set as the context.
+				wordApp.CustomizationContext = normalTemplate;
+			}
+			finally
+			{
+				Marshal.ReleaseComObject(normalTemplate);
+			}
+			// The control is looked up only after the context has changed.
+			return FindControlObj();
+		}
+
+		/// <summary>
+		/// Releases the control, marks Normal as saved and restores the earlier context, even when
+		/// the control release throws.
+		/// </summary>
+		private void ReleaseControlObj(CommandBarControl control, object context)
+		{
+			try
+			{
+				Marshal.ReleaseComObject(control);
+			}
+			finally
+			{
+				Template normalTemplate = wordApp.NormalTemplate;
+				try
+				{
+					// Mark the template as saved so Word does not prompt about our changes.
+					normalTemplate.Saved = true;
+				}
+				finally
+				{
+					Marshal.ReleaseComObject(normalTemplate);
+				}
+
+				if (context != null)
+				{
+					// Restore the context to what it was before the GetControlObj call
+					try
+					{
+						// The saved context is released after being restored, so it can be used
+						// only once.
+						wordApp.CustomizationContext = context;
+					}
+					finally
+					{
+						Marshal.ReleaseComObject(context);
+					}
+				}
+			}
+		}
+
+
+        protected override void setVisible(bool visible)
+        {
+			// While inactive the request is dropped, and the cached value is not updated either.
+			if (!isActive)
+			{
+				return;
+			}
+
+			object context;
+			CommandBarControl control = GetControlObj(out context);
+			try
+			{
+				// The cached value and the control change together, inside the switched context.
+				this.visible = control.Visible = visible;
+			}
+			finally
+			{
+				ReleaseControlObj(control, context);
+			}
+        }
+
+        protected override void setEnabled(bool enabled)
+        {
+			if (!isActive)
+			{
+				return;
+			}
+
+			object context;
+			CommandBarControl control = GetControlObj(out context);
+			try
+			{
+				// Same as setVisible: the context is switched to Normal for the change and always
+				// restored.
+				this.enabled = control.Enabled = enabled;
+			}
+			finally
+			{
+				ReleaseControlObj(control, context);
+			}
+        }
+    }
+}
