@@ -1,0 +1,22 @@
+using System;
+
+namespace Example
+{
+    /// <summary>
+    /// One short example per library, chosen by the first argument (see the README).
+    /// </summary>
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0] : "")
+            {
+                case "registry": return RegistryExample.Run();
+                case "resources": return ResourcesExample.Run();
+                default:
+                    Console.Error.WriteLine("usage: Example.exe registry|resources");
+                    return 2;
+            }
+        }
+    }
+}
