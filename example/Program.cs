@@ -13,8 +13,9 @@ namespace Example
             {
                 case "registry": return RegistryExample.Run();
                 case "resources": return ResourcesExample.Run();
+                case "watermark": return WatermarkExample.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe registry|resources");
+                    Console.Error.WriteLine("usage: Example.exe registry|resources|watermark ...");
                     return 2;
             }
         }

@@ -61,9 +61,11 @@ namespace TORSARA.WatermarkerUtil
                 using (Bitmap newBmp = new Bitmap(img.Width, img.Height, PixelFormat.Format32bppPArgb))
                 {
                     // DPI is copied from the source so that point-sized text measures and draws at
-                    // the same physical size as on the original image.
-                    horizontalDpi = img.HorizontalResolution;
-                    verticalDpi = img.VerticalResolution;
+                    // the same physical size as on the original image. libgdiplus reads no
+                    // resolution from a BMP (or a JPEG that states none) and answers 0, which
+                    // SetResolution refuses; GDI+'s default of 96 dpi stands in for it then.
+                    horizontalDpi = img.HorizontalResolution > 0 ? img.HorizontalResolution : 96f;
+                    verticalDpi = img.VerticalResolution > 0 ? img.VerticalResolution : 96f;
                     newBmp.SetResolution(horizontalDpi, verticalDpi);
                     //画图面
                     Graphics graph = Graphics.FromImage(newBmp);

@@ -102,7 +102,7 @@ namespace TORSARA.WatermarkerUtil
 						IQuadrant ramQuadrant = this.GetQuadrant(position);
 						// The quadrant receives the absolute angle only, so -45 and 45 are placed
 						// the same way.
-						ramQuadrant.SetDirection(Math.Abs(options.TextWaterMarker.Angle));
+						ramQuadrant.SetDirection(Math.Abs((int)options.TextWaterMarker.Angle));
 						ramQuadrant.SetFontSize(yBmp.Width, yBmp.Height);
 						// Grid cell size comes from page 1 only, so pages of a different size are
 						// stamped using page 1's layout.

@@ -20,7 +20,7 @@ namespace TORSARA.WatermarkerUtil
         /// <returns></returns>
         public static IWatermarker CreateUtil(string sourceFile)
         {
-            // Only a ".pdf" suffix, in any case, goes to PDFWatermarker. Every other name is
+            // Only a ".pdf" suffix, in any case, goes to PdfWatermarker. Every other name is
             // treated as an image, and a null path throws.
             String fileName = sourceFile.ToLower();
             if (!fileName.EndsWith(".pdf"))
@@ -29,7 +29,7 @@ namespace TORSARA.WatermarkerUtil
             }
             else
             {
-                return new PDFWatermarker(sourceFile);
+                return new PdfWatermarker(sourceFile);
             }
         }
     }
