@@ -14,8 +14,9 @@ namespace Example
                 case "registry": return RegistryExample.Run();
                 case "resources": return ResourcesExample.Run();
                 case "watermark": return WatermarkExample.Run(args);
+                case "cmdbar": return CmdBarExample.Run();
                 default:
-                    Console.Error.WriteLine("usage: Example.exe registry|resources|watermark ...");
+                    Console.Error.WriteLine("usage: Example.exe registry|resources|watermark|cmdbar ...");
                     return 2;
             }
         }

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using Office = Microsoft.Office.Core;
 using System.Drawing;
 
 namespace MiraTia.Outlook.CmdBar {
+	using Outlook = Microsoft.Office.Interop.Outlook;
 	/// <summary>
 	/// Holds the shared settings for one button and keeps one implementation per inspector, keyed
 	/// by that inspector.

@@ -1,10 +1,10 @@
 using System;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using Office = Microsoft.Office.Core;
 using System.Runtime.InteropServices;
 using System.Reflection;
 
 namespace MiraTia.Outlook.CmdBar {
+	using Outlook = Microsoft.Office.Interop.Outlook;
 	partial class OLCommandBarButtonImpl : IOLObject, IOLButton {
 		static int counter;
 
@@ -33,6 +33,31 @@ namespace MiraTia.Outlook.CmdBar {
 				return false;
 			}
 
+		}
+
+		/// <summary>
+		/// Adds the button to the parent's controls with the owner's settings and picture, and
+		/// routes its clicks to the owner.
+		/// </summary>
+		void CreateCommandBarBuutton(Outlook.Inspector inspector, Office.CommandBarControls parent) {
+			button = (Office.CommandBarButton) parent.Add(Office.MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+			button.Caption = owner.caption;
+			button.Tag = tag = owner.tag + ++counter;
+			button.BeginGroup = owner.beginGroup;
+			button.Style = owner.style;
+			button.State = owner.state;
+			button.Visible = owner.visible;
+			button.Enabled = owner.enabled;
+			if (owner.image != null)
+				PictureUtil.SetButtonFace(button, owner.image, SupportPicture(button));
+			button.Click += owner.DoClick;
+		}
+
+		void DeleteCommandBarButton(Outlook.Inspector inspector) {
+			button.Click -= owner.DoClick;
+			button.Delete(true);
+			Marshal.ReleaseComObject(button);
+			button = null;
 		}
 
 		#region IOLObject 멤버

@@ -1,9 +1,9 @@
 using System;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using Office = Microsoft.Office.Core;
 using System.Runtime.InteropServices;
 
 namespace MiraTia.Outlook.CmdBar {
+	using Outlook = Microsoft.Office.Interop.Outlook;
 	/// <summary>
 	/// Base for a toolbar created in one inspector; its buttons are created on it and forwarded
 	/// each lifecycle event.

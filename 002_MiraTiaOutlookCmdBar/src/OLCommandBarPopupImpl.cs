@@ -1,11 +1,11 @@
 using System;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using Office = Microsoft.Office.Core;
 using Word = Microsoft.Office.Interop.Word;
 using System.Runtime.InteropServices;
 using System.Reflection;
 
 namespace MiraTia.Outlook.CmdBar {
+	using Outlook = Microsoft.Office.Interop.Outlook;
 	/// <summary>
 	/// One instance per inspector; it owns the popup control created in that inspector and deletes
 	/// it on Close.

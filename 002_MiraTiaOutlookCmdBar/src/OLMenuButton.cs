@@ -7,8 +7,6 @@ using System.Runtime.InteropServices;
 
 namespace MiraTia.Outlook.CmdBar
 {
-    public delegate void ButtonClickEvent();
-
     public interface IOLButton
     {
         Boolean Visible { get; set; }

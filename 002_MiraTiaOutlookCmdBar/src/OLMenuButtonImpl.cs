@@ -1,10 +1,10 @@
 using System;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using Office = Microsoft.Office.Core;
 using Word = Microsoft.Office.Interop.Word;
 using System.Runtime.InteropServices;
 
 namespace MiraTia.Outlook.CmdBar {
+	using Outlook = Microsoft.Office.Interop.Outlook;
 	abstract partial class OLMenuButtonImpl : IOLButton {
 		static int counter;
 
@@ -73,6 +73,35 @@ namespace MiraTia.Outlook.CmdBar {
 			button = (Office.CommandBarButton) parent.Add(Office.MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
 		}
 
+		/// <summary>
+		/// Creates the button in the menu found by parentId when there is no parent, or in the
+		/// parent's controls, and gives it the owner's settings, picture and click.
+		/// </summary>
+		protected void CreateMenuButton(Outlook.Inspector inspector, Office.CommandBarControls parent) {
+			if (parent == null)
+				CreateMenuButton(inspector);
+			else
+				CreateMenuButton(parent);
+			button.Caption = owner.caption;
+			button.Tag = tag = owner.tag + ++counter;
+			button.BeginGroup = owner.beginGroup;
+			button.Style = owner.style;
+			// The cached values start equal to the control, because the setters skip unchanged values.
+			button.State = state = owner.state;
+			button.Visible = visible = owner.visible;
+			button.Enabled = enabled = owner.enabled;
+			if (owner.image != null)
+				PictureUtil.SetButtonFace(button, owner.image, SupportPicture(button));
+			button.Click += owner.DoClick;
+		}
+
+		protected void DeleteMenuButton() {
+			button.Click -= owner.DoClick;
+			DoDeleteMenuButton();
+			Marshal.ReleaseComObject(button);
+			button = null;
+		}
+
 		bool SupportPicture(Office.CommandBarButton button) {
 			try {
 				Object picture = button.GetType().InvokeMember("Picture",
@@ -134,7 +163,7 @@ namespace MiraTia.Outlook.CmdBar {
 
 	partial class OLWordMailMenuButtonImpl : OLMenuButtonImpl, IOLObject {
 		/// <summary>
-		/// wordMailCount and DocumentChange are not used by the code here.
+		/// wordMailCount counts the open Word editors; DocumentChange is not used by the code here.
 		/// </summary>
 		Word.Application wordApp;
 		int wordMailCount;
@@ -145,6 +174,41 @@ namespace MiraTia.Outlook.CmdBar {
 		}
 
 		#region IOLObject 메버
+		/// <summary>
+		/// Word's menus are shared by every Word editor, so the button is created for the first
+		/// one, in the normal template, and deleted with the last.
+		/// </summary>
+		void IOLObject.NewInspector(Outlook.Inspector inspector, Office.CommandBarControls parent) {
+			if (wordMailCount++ > 0)
+				return;
+			Word.Document doc = (Word.Document) inspector.WordEditor;
+			try {
+				wordApp = doc.Application;
+			} finally {
+				Marshal.ReleaseComObject(doc);
+			}
+			object context = SwitchToNormalTemplate();
+			try {
+				CreateMenuButton(inspector, parent);
+			} finally {
+				RestoreContext(context);
+			}
+		}
+
+		void IOLObject.Close(Outlook.Inspector inspector) {
+			if (--wordMailCount > 0)
+				return;
+			object context = SwitchToNormalTemplate();
+			try {
+				DeleteMenuButton();
+			} finally {
+				RestoreContext(context);
+			}
+			isActive = false;
+			Marshal.ReleaseComObject(wordApp);
+			wordApp = null;
+		}
+
 		/// <summary>
 		/// Before activation the setters below drop changes silently, without storing them.
 		/// </summary>
@@ -236,6 +300,45 @@ namespace MiraTia.Outlook.CmdBar {
 				}
 			}
 		}
+		}
+
+		/// <summary>
+		/// Points the customization context at the normal template; returns the previous context,
+		/// or null if it could not be read.
+		/// </summary>
+		object SwitchToNormalTemplate() {
+			object context;
+			try {
+				context = wordApp.CustomizationContext;
+			} catch {
+				context = null;
+			}
+			Word.Template tmpl = wordApp.NormalTemplate;
+			try {
+				wordApp.CustomizationContext = tmpl;
+			} finally {
+				Marshal.ReleaseComObject(tmpl);
+			}
+			return context;
+		}
+
+		/// <summary>
+		/// Marks the normal template saved and restores the context SwitchToNormalTemplate returned.
+		/// </summary>
+		void RestoreContext(object context) {
+			Word.Template tmpl = wordApp.NormalTemplate;
+			try {
+				tmpl.Saved = true;
+			} finally {
+				Marshal.ReleaseComObject(tmpl);
+			}
+			if (context != null) {
+				try {
+					wordApp.CustomizationContext = context;
+				} finally {
+					Marshal.ReleaseComObject(context);
+				}
+			}
 		}
 
 		#region Getter / Setter 오버라이드

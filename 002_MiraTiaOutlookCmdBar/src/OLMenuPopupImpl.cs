@@ -1,9 +1,9 @@
 using System;
 using Office = Microsoft.Office.Core;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Runtime.InteropServices;
 
 namespace MiraTia.Outlook.CmdBar {
+	using Outlook = Microsoft.Office.Interop.Outlook;
 	class OLMenuPopupImpl :IOLPopup {
 		static int counter;
 
@@ -24,9 +24,8 @@ namespace MiraTia.Outlook.CmdBar {
 		protected void CreateMenuPopup(Outlook.Inspector inspector, Office.CommandBarControls parent) {
 			Office.CommandBars cs = inspector.CommandBars;
 		try{
-			Office.CommandBarPopup mnu;
+			Office.CommandBarPopup mnu = (Office.CommandBarPopup) cs.FindControl(Office.MsoControlType.msoControlPopup, owner.parentId);
 		try{
-			mnu = (Office.CommandBarPopup) cs.FindControl(Office.MsoControlType.msoControlPopup, owner.parentId);
 
 			Office.CommandBarControls ctrls = mnu.Controls;
 			object posIdx;

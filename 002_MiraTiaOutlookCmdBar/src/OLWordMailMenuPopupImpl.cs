@@ -14,7 +14,7 @@ namespace MiraTia.Outlook.CmdBar
 	internal class OLWordMailMenuPopupImpl : OLMenuPopupImpl, IOLObject
 	{
 		/// <summary>
-		/// Not assigned in this class, so methods that use it need it set first.
+		/// Taken from the first Word editor's document; wordMailCount counts the open Word editors.
 		/// </summary>
 		private IWordApplication wordApp;
 		private int wordMailCount = 0;
@@ -23,6 +23,115 @@ namespace MiraTia.Outlook.CmdBar
 		public OLWordMailMenuPopupImpl(OLMenuPopup owner)
 			: base(owner)
 		{
+		}
+
+		/// <summary>
+		/// Word's menus are shared by every Word editor, so the popup is created for the first one,
+		/// in the normal template, and deleted with the last; later editors only register its
+		/// buttons.
+		/// </summary>
+		void IOLObject.NewInspector(Inspector inspector, CommandBarControls parent)
+		{
+			if (wordMailCount++ > 0)
+			{
+				foreach (IOLObject button in owner.buttons)
+				{
+					button.NewInspector(inspector, null);
+				}
+				return;
+			}
+			Document doc = (Document)inspector.WordEditor;
+			try
+			{
+				wordApp = doc.Application;
+			}
+			finally
+			{
+				Marshal.ReleaseComObject(doc);
+			}
+			object context = SwitchToNormalTemplate();
+			try
+			{
+				CreateMenuPopup(inspector, parent);
+			}
+			finally
+			{
+				RestoreContext(context);
+			}
+		}
+
+		void IOLObject.Close(Inspector inspector)
+		{
+			if (--wordMailCount > 0)
+			{
+				return;
+			}
+			object context = SwitchToNormalTemplate();
+			try
+			{
+				DeleteMenuPopup();
+			}
+			finally
+			{
+				RestoreContext(context);
+			}
+			isActive = false;
+			Marshal.ReleaseComObject(wordApp);
+			wordApp = null;
+		}
+
+		/// <summary>
+		/// Points the customization context at the normal template; returns the previous context,
+		/// or null if it could not be read.
+		/// </summary>
+		private object SwitchToNormalTemplate()
+		{
+			object context;
+			try
+			{
+				context = wordApp.CustomizationContext;
+			}
+			catch
+			{
+				context = null;
+			}
+			Template normalTemplate = wordApp.NormalTemplate;
+			try
+			{
+				wordApp.CustomizationContext = normalTemplate;
+			}
+			finally
+			{
+				Marshal.ReleaseComObject(normalTemplate);
+			}
+			return context;
+		}
+
+		/// <summary>
+		/// Marks Normal as saved and restores the context SwitchToNormalTemplate returned.
+		/// </summary>
+		private void RestoreContext(object context)
+		{
+			Template normalTemplate = wordApp.NormalTemplate;
+			try
+			{
+				normalTemplate.Saved = true;
+			}
+			finally
+			{
+				Marshal.ReleaseComObject(normalTemplate);
+			}
+			if (context != null)
+			{
+				try
+				{
+					wordApp.CustomizationContext = context;
+				}
+				finally
+				{
+					Marshal.ReleaseComObject(context);
+				}
+			}
 		}
 
         /// <summary>

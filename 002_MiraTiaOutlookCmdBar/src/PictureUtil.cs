@@ -196,6 +196,38 @@ namespace MiraTia.Outlook.CmdBar
 			}
 		}
 
+        /// <summary>
+        /// Gives a button the image as its face: as picture and mask where the control takes them,
+        /// otherwise pasted through the clipboard, whose content is put back afterwards.
+        /// </summary>
+        public static void SetButtonFace(Microsoft.Office.Core.CommandBarButton button, Bitmap image, bool supportPicture)
+        {
+            if (supportPicture)
+            {
+                object face, mask;
+                GetIPictureDisp(image, out face, out mask);
+                button.Picture = (stdole.IPictureDisp)face;
+                button.Mask = (stdole.IPictureDisp)mask;
+                return;
+            }
+
+            BackupClipboard();
+            try
+            {
+                bool formatsKnown = CanPasteMaskImage();
+                PasteImage(image);
+                button.PasteFace();
+                if (!formatsKnown)
+                {
+                    DetectClipbordFormatName();
+                }
+            }
+            finally
+            {
+                RestoreClipboard();
+            }
+        }
+
         #region clipboard
 
         /// <summary>
@@ -297,9 +329,8 @@ namespace MiraTia.Outlook.CmdBar
                         // means a bottom-up DIB.
                         for (int i = lockedImage.Height - 1; i >= 0; i--)
                         {
-                            // The pointer is computed in 32 bits, so Scan0 plus the offset must
-                            // fit in an int.
-                            Marshal.Copy((IntPtr)((int)lockedImage.Scan0 + lockedImage.Stride * i), imageData, 0, imageData.Length);
+                            // The pointer is computed in 64 bits, so it holds in a 64-bit process.
+                            Marshal.Copy((IntPtr)((long)lockedImage.Scan0 + lockedImage.Stride * i), imageData, 0, imageData.Length);
                             writer.Write(imageData);
                         }
                         return ms.ToArray();
@@ -348,7 +379,7 @@ namespace MiraTia.Outlook.CmdBar
                             for (int x = 0; x < lockedImage.Width; x++)
                             {
                                 // Each pixel is read as a 32-bit value at x * 4 within the row.
-                                uint pixel = (uint)Marshal.ReadInt32((IntPtr)((int)lockedImage.Scan0 + lockedImage.Stride * y + x * 4));
+                                uint pixel = (uint)Marshal.ReadInt32((IntPtr)((long)lockedImage.Scan0 + lockedImage.Stride * y + x * 4));
                                 // Opaque black, the masked area, gives 0 and the rest 1; the bit
                                 // index is reversed within each byte because BitArray.CopyTo puts
                                 // bit 0 in the low bit but DIB pixels start at the high bit, so x

@@ -1,0 +1,151 @@
+using System;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Office.Core;
+using Inspector = Microsoft.Office.Interop.Outlook.Inspector;
+using MiraTia.Outlook.CmdBar;
+using Xunit;
+
+namespace MiraTia.Outlook.CmdBar.Tests
+{
+    /// <summary>
+    /// What runs without a live Outlook (Mono has no COM): the click marshalling, the defaults, the
+    /// inspector bookkeeping and the button mask. Needs an X display (xvfb-run).
+    /// </summary>
+    public class ManagerTests : IClassFixture<ManagerTests.UiThread>
+    {
+        /// <summary>
+        /// A thread with a message loop, as Outlook's UI thread. It makes the first Windows Forms
+        /// context of the process (Mono shares one marshalling control between all of them).
+        /// </summary>
+        public class UiThread : IDisposable
+        {
+            private readonly Thread thread;
+            private Control control;
+            public int ThreadId;
+
+            public UiThread()
+            {
+                ManualResetEvent ready = new ManualResetEvent(false);
+                thread = new Thread(() =>
+                {
+                    ThreadId = Thread.CurrentThread.ManagedThreadId;
+                    new Manager();
+                    control = new Control();
+                    control.CreateControl();
+                    ready.Set();
+                    Application.Run();
+                });
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                ready.WaitOne();
+            }
+
+            public void Run(Action action)
+            {
+                control.Invoke(new MethodInvoker(action));
+            }
+
+            public void Dispose()
+            {
+                Run(Application.ExitThread);
+                thread.Join();
+            }
+        }
+
+        private readonly UiThread ui;
+
+        public ManagerTests(UiThread ui)
+        {
+            this.ui = ui;
+        }
+
+        /// <summary>
+        /// An inspector that records what the library asks of it; reaching its command bars means
+        /// the library has started to create controls.
+        /// </summary>
+        private class RecordingInspector : Inspector
+        {
+            public int WordMailChecks;
+            public CommandBars CommandBars { get { throw new CreationStarted(); } }
+            public bool IsWordMail() { WordMailChecks++; return false; }
+            public object WordEditor { get { return null; } }
+        }
+
+        private class CreationStarted : System.Exception { }
+
+        [Fact]
+        public void ClickRunsOnTheThreadThatMadeTheManager()
+        {
+            ButtonClickEvent click = null;
+            int clickThread = 0;
+            ui.Run(() => click = new Manager().MakeSTAButtonClickEventCall(() => clickThread = Thread.CurrentThread.ManagedThreadId));
+
+            click();
+
+            Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, ui.ThreadId);
+            Assert.Equal(ui.ThreadId, clickThread);
+        }
+
+        [Fact]
+        public void DefaultHoldsTheStateNewInspectorsStartWith()
+        {
+            using (Manager manager = new Manager())
+            {
+                OLMenuButton button = manager.AddMenuButton("Send", "send", 30002, 0, false,
+                    MsoButtonStyle.msoButtonCaption, MsoButtonState.msoButtonDown, false, true, null, () => { });
+                OLCommandBarPopup dropdown = manager.AddCommandBar("Courier", MsoBarPosition.msoBarTop)
+                    .AddCommandBarDropdown("More", "more", true, true, false);
+
+                Assert.Equal(MsoButtonState.msoButtonDown, button.Default.State);
+                Assert.False(button.Default.Visible);
+                button.Default.Visible = true;
+                Assert.True(button.Default.Visible);
+                Assert.Null(button.Current);
+                Assert.False(dropdown.Default.Enabled);
+                Assert.Null(dropdown.All);
+            }
+        }
+
+        [Fact]
+        public void ZeroWindowHandleDefersCreationToTheFirstActivateWithAHandle()
+        {
+            using (Manager manager = new Manager())
+            {
+                manager.AddMenuPopup("Courier", "courier", 30002, 0, false, true, true);
+                RecordingInspector later = new RecordingInspector(), now = new RecordingInspector();
+
+                manager.NewInspector(later, IntPtr.Zero);
+                manager.Activate(later, IntPtr.Zero);
+                manager.Deactivate(new RecordingInspector());
+                Assert.Equal(0, later.WordMailChecks);
+
+                Assert.Throws<CreationStarted>(() => manager.Activate(later, (IntPtr)1));
+                Assert.Equal(1, later.WordMailChecks);
+                Assert.Throws<ArgumentException>(() => manager.NewInspector(later, (IntPtr)1));
+
+                Assert.Throws<CreationStarted>(() => manager.NewInspector(now, (IntPtr)2));
+                Assert.Equal(1, now.WordMailChecks);
+            }
+        }
+
+        [Fact]
+        public void MaskClearsTheImageAndKeepsTheKeyColour()
+        {
+            using (Bitmap image = new Bitmap(16, 16))
+            {
+                using (Graphics g = Graphics.FromImage(image))
+                {
+                    g.Clear(Color.Magenta);
+                    g.FillRectangle(Brushes.Blue, 4, 4, 8, 8);
+                }
+                using (Bitmap mask = PictureUtil.GetMask(image))
+                {
+                    Assert.Equal(unchecked((int)0xff000000), mask.GetPixel(8, 8).ToArgb());
+                    Assert.NotEqual(unchecked((int)0xff000000), mask.GetPixel(1, 1).ToArgb());
+                }
+            }
+        }
+    }
+}
