@@ -15,8 +15,10 @@ namespace Example
                 case "resources": return ResourcesExample.Run();
                 case "watermark": return WatermarkExample.Run(args);
                 case "cmdbar": return CmdBarExample.Run();
+                case "courier": return CourierExample.Run(args);
+                case "yousendit": return YouSendItExample.Run(args);
                 default:
-                    Console.Error.WriteLine("usage: Example.exe registry|resources|watermark|cmdbar ...");
+                    Console.Error.WriteLine("usage: Example.exe registry|resources|watermark|cmdbar|courier|yousendit ...");
                     return 2;
             }
         }

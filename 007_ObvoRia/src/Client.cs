@@ -37,8 +37,9 @@ namespace ObvoRia
         internal ClientService Service
         {
             get { return _chnds == null ? null : _chnds.CService; }
-            // Ignored while no handlers exist, so a service assigned before SetHandlers is lost.
-            set { if (_chnds != null) _chnds.CService = value; }
+            // Creates the handlers when none exist yet, so a service given after construction is
+            // attached too.
+            set { if (_chnds != null) _chnds.CService = value; else SetHandlers(value); }
         }
        #endregion
 

@@ -52,11 +52,15 @@ namespace ObvoRia {
             return en.Substring(0, en.Length - 4);
         }
         /// <summary>
-        /// Reads a private instance field by name; returns null when there is no such field, so
-        /// SelectEvent would then throw.
+        /// Reads a private instance field by name, in the object's class or the classes it derives
+        /// from (an event declared in Client is a private field of Client); returns null when there
+        /// is no such field, so SelectEvent would then throw.
         /// </summary>
         public static FieldInfo GetField(object c, string en) {
-            return c.GetType().GetField(en, BindingFlags.Instance | BindingFlags.NonPublic);
+            FieldInfo fi = null;
+            for (Type t = c.GetType(); fi == null && t != null; t = t.BaseType)
+                fi = t.GetField(en, BindingFlags.Instance | BindingFlags.NonPublic);
+            return fi;
         }
         public static CompletionDelegate SelectEvent(object c, string en) {
             return GetField(c, en).GetValue(c) as CompletionDelegate;

@@ -209,8 +209,6 @@ using System.Runtime.InteropServices;
         public void InitUploadAsync(string fn, IDeliveryOptions opts, object us)
         {
             TrackingObject to = us as TrackingObject;
-            if(to != null)
-                Table.Run("InitUpload", true, SetParameters(to, "InitUpload", fn, opts));
             if (to != null){  to.FileName = fn;
                 FileInfo fin = to.FileInfo;
                 if (fin != null)    InitUploadAsync(fin, opts, us);

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using ObvoRia.Comm.YSI;
-using ObvoRia.Misc;
 using ObvoRia;
 
 

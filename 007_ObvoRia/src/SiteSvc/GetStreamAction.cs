@@ -62,7 +62,7 @@ namespace ObvoRia.SiteSvc
 
             IClientTask t = null;
             // t is used right after without a null check; ProcessArgs must set it.
-            IClientResult1 r = _cc.Site.ProcessArgs(e, out t); ;
+            IClientResult1 r = _cc.Site.ProcessArgs(e, ref t); ;
             _cc.Event<GetStreamCompletedArgs>(new GetStreamCompletedArgs(r, e, t.UserState));
         }
         public string Response

@@ -114,7 +114,7 @@ namespace ObvoRia.SiteSvc {
 		public override void EventCompleted(object s, ClientEventArgs a)
 		{
 			ServiceResult.EventCompleted<ItemExpirationYCompletedArgs>(
-				_cc, _ServiceName, ((IResponseResult)s).Response, SetYSIResult, a
+				_cc, _ServiceName, _Expiration, SetYSIResult, a
 			);
 		}
 
@@ -389,7 +389,7 @@ namespace ObvoRia.SiteSvc {
 					}
 					else // cancelled or console stop
 					{
-
+						ct.UserState = actualUserState;
 						TransferFileComplete(cc, actualUserState, storageId, 
 							new ClientResult(ev.Cancelled ? ResultCode.Cancelled : ResultCode.ConsoleStop));
 					}
@@ -437,6 +437,7 @@ namespace ObvoRia.SiteSvc {
 					}
 					else
 					{
+						ct.UserState = actualUserState;
 						TransferFileComplete(cc, actualUserState, storageId, 
 							ResultMapper.GetResult(lastUploadResult));
 					}

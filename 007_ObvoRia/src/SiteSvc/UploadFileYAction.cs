@@ -73,7 +73,7 @@ namespace ObvoRia.SiteSvc
             PEvents.InitProgress(blocks, UploadBytes, task);
             // The stream writer repeats the same "status" and "bytes" values as the request setup
             // so the body matches the declared length.
-            runner.RequestFileHandler = (IWebCallStatus wcs, System.IO.Stream ds, bool h, bool pe)
+            runner.RequestFileHandler = (WebCallRunner wcs, System.IO.Stream ds, bool h, bool pe)
                 =>
                 {
                     ServiceRequest.TransferFile(wcs, to.FileID, to.FileName, ds,
@@ -95,7 +95,7 @@ namespace ObvoRia.SiteSvc
             IResponseResult rr = (IResponseResult)s;
             // On success, progress is moved to the end of the send half before completion is
             // reported.
-            if (a.Result.Status == ActionState.Success)
+            if (a.Result.Status == CallStatus.OK)
             {
                 PEvents.RaiseEvent(_runner, -1, 0.5f);
             }
