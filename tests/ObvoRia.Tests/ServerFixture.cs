@@ -18,6 +18,10 @@ namespace ObvoRia.Tests
         public const string User = "ann@example.org";
         public const string Password = "s3cret pw";
         public const int BlockSize = 64 * 1024;
+        /// <summary>
+        /// Where the setup keeps the certificate of api.ysi-test.example.
+        /// </summary>
+        public const string Tls = "/usr/local/share/obvoria-stub";
         private readonly Process process;
 
         public ServerFixture() : this(true, -1) { }
@@ -32,7 +36,7 @@ namespace ObvoRia.Tests
                 SA.ReadConfigurationKey("YSI_API_KEY"), SA.ReadConfigurationKey("YSI_ACCESS_KEY"));
             if (fixedPorts)
                 args += string.Format(" --port 80 --tls-port 8443 --cert \"{0}\" --key \"{1}\"",
-                    Path.Combine(root, "stubs/server/tls/cert.pem"), Path.Combine(root, "stubs/server/tls/key.pem"));
+                    Path.Combine(Tls, "cert.pem"), Path.Combine(Tls, "key.pem"));
             process = Process.Start(new ProcessStartInfo("python3", args) { UseShellExecute = false, RedirectStandardOutput = true });
             string line = process.StandardOutput.ReadLine();
             if (line != "listening") throw new InvalidOperationException("server stand-in did not start: " + line);
