@@ -162,8 +162,10 @@ namespace ObvoRia.Tests
     }
 
     /// <summary>
-    /// A session the service drops: one new login, and no more.
+    /// A session the service drops: one new login, and no more. In the server collection only to
+    /// run after it: Mono's first read of the configuration is not safe from two threads.
     /// </summary>
+    [Collection("server")]
     public class BadSessionTests
     {
         [Fact]
