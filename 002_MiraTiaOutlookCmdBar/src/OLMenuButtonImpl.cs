@@ -261,6 +261,12 @@ namespace MiraTia.Outlook.CmdBar {
 		/// through context, which is null if it could not be read.
 		/// </summary>
 		Office.CommandBarButton GetButtonObj(out object context) {
+			context = SwitchToNormalTemplate();
+			return FindButtonObj();
+		}
+
+		object SwitchToNormalTemplate() {
+			object context;
 			try {
 				context = wordApp.CustomizationContext;
 			} catch {
@@ -274,13 +280,21 @@ namespace MiraTia.Outlook.CmdBar {
 		}finally{
 			Marshal.ReleaseComObject(tmpl);
 		}
-			return FindButtonObj();
+			return context;
 		}
 
 		void ReleaseButtonObj(Office.CommandBarButton button, object context) {
 		try {
 			Marshal.ReleaseComObject(button);
 		} finally {
+			RestoreContext(context);
+		}
+		}
+
+		/// <summary>
+		/// Marks the normal template saved and restores the context SwitchToNormalTemplate returned.
+		/// </summary>
+		void RestoreContext(object context) {
 			Word.Template tmpl = wordApp.NormalTemplate;
 
 			try{
@@ -296,46 +310,6 @@ namespace MiraTia.Outlook.CmdBar {
 				try {
 					wordApp.CustomizationContext = context;
 				} finally{
-					Marshal.ReleaseComObject(context);
-				}
-			}
-		}
-		}
-
-		/// <summary>
-		/// Points the customization context at the normal template; returns the previous context,
-		/// or null if it could not be read.
-		/// </summary>
-		object SwitchToNormalTemplate() {
-			object context;
-			try {
-				context = wordApp.CustomizationContext;
-			} catch {
-				context = null;
-			}
-			Word.Template tmpl = wordApp.NormalTemplate;
-			try {
-				wordApp.CustomizationContext = tmpl;
-			} finally {
-				Marshal.ReleaseComObject(tmpl);
-			}
-			return context;
-		}
-
-		/// <summary>
-		/// Marks the normal template saved and restores the context SwitchToNormalTemplate returned.
-		/// </summary>
-		void RestoreContext(object context) {
-			Word.Template tmpl = wordApp.NormalTemplate;
-			try {
-				tmpl.Saved = true;
-			} finally {
-				Marshal.ReleaseComObject(tmpl);
-			}
-			if (context != null) {
-				try {
-					wordApp.CustomizationContext = context;
-				} finally {
 					Marshal.ReleaseComObject(context);
 				}
 			}

@@ -80,60 +80,6 @@ namespace MiraTia.Outlook.CmdBar
 			wordApp = null;
 		}
 
-		/// <summary>
-		/// Points the customization context at the normal template; returns the previous context,
-		/// or null if it could not be read.
-		/// </summary>
-		private object SwitchToNormalTemplate()
-		{
-			object context;
-			try
-			{
-				context = wordApp.CustomizationContext;
-			}
-			catch
-			{
-				context = null;
-			}
-			Template normalTemplate = wordApp.NormalTemplate;
-			try
-			{
-				wordApp.CustomizationContext = normalTemplate;
-			}
-			finally
-			{
-				Marshal.ReleaseComObject(normalTemplate);
-			}
-			return context;
-		}
-
-		/// <summary>
-		/// Marks Normal as saved and restores the context SwitchToNormalTemplate returned.
-		/// </summary>
-		private void RestoreContext(object context)
-		{
-			Template normalTemplate = wordApp.NormalTemplate;
-			try
-			{
-				normalTemplate.Saved = true;
-			}
-			finally
-			{
-				Marshal.ReleaseComObject(normalTemplate);
-			}
-			if (context != null)
-			{
-				try
-				{
-					wordApp.CustomizationContext = context;
-				}
-				finally
-				{
-					Marshal.ReleaseComObject(context);
-				}
-			}
-		}
-
         /// <summary>
         /// Only marks the popup active; setVisible and setEnabled do nothing until then.
         /// </summary>
@@ -214,6 +160,18 @@ namespace MiraTia.Outlook.CmdBar
 		/// </summary>
 		private CommandBarControl GetControlObj(out object context)
 		{
+			context = SwitchToNormalTemplate();
+			// The control is looked up only after the context has changed.
+			return FindControlObj();
+		}
+
+		/// <summary>
+		/// Switches the customization context to the Normal template and returns the previous one,
+		/// or null if it could not be read.
+		/// </summary>
+		private object SwitchToNormalTemplate()
+		{
+			object context;
 			try
 			{
 				// Reading this property can throw; null then means nothing is restored later.
@@ -236,8 +194,7 @@ namespace MiraTia.Outlook.CmdBar
 			{
 				Marshal.ReleaseComObject(normalTemplate);
 			}
-			// The control is looked up only after the context has changed.
-			return FindControlObj();
+			return context;
 		}
 
 		/// <summary>
@@ -252,30 +209,38 @@ namespace MiraTia.Outlook.CmdBar
 			}
 			finally
 			{
-				Template normalTemplate = wordApp.NormalTemplate;
+				RestoreContext(context);
+			}
+		}
+
+		/// <summary>
+		/// Marks Normal as saved and restores the context SwitchToNormalTemplate returned.
+		/// </summary>
+		private void RestoreContext(object context)
+		{
+			Template normalTemplate = wordApp.NormalTemplate;
+			try
+			{
+				// Mark the template as saved so Word does not prompt about our changes.
+				normalTemplate.Saved = true;
+			}
+			finally
+			{
+				Marshal.ReleaseComObject(normalTemplate);
+			}
+
+			if (context != null)
+			{
+				// Restore the context to what it was before the GetControlObj call
 				try
 				{
-					// Mark the template as saved so Word does not prompt about our changes.
-					normalTemplate.Saved = true;
+					// The saved context is released after being restored, so it can be used
+					// only once.
+					wordApp.CustomizationContext = context;
 				}
 				finally
 				{
-					Marshal.ReleaseComObject(normalTemplate);
-				}
-
-				if (context != null)
-				{
-					// Restore the context to what it was before the GetControlObj call
-					try
-					{
-						// The saved context is released after being restored, so it can be used
-						// only once.
-						wordApp.CustomizationContext = context;
-					}
-					finally
-					{
-						Marshal.ReleaseComObject(context);
-					}
+					Marshal.ReleaseComObject(context);
 				}
 			}
 		}
