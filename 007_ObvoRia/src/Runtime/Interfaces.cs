@@ -2,7 +2,6 @@ namespace ObvoRia
 {
     using System;
     using System.Collections.Generic;
-    using System.Net;
     using ObvoRia.Comm;
 
     /// <summary>
@@ -139,7 +138,6 @@ namespace ObvoRia
 namespace ObvoRia.Comm
 {
     using System;
-    using System.IO;
     using System.Net;
 
     /// <summary>
