@@ -112,19 +112,22 @@ namespace ObvoRia.SiteSvc
 
         /// <summary>
         /// While a large upload runs, asks the service every PollInterval how many bytes it has
-        /// taken, and reports those.
+        /// taken, and reports what the last answer said. The polls complete like any
+        /// UploadStatusAsync, with their own tracking object.
         /// </summary>
         internal void SetPollEvents(WebCallRunner runner, string token, string url)
         {
             ThreadPool.QueueUserWorkItem(state =>
             {
-                while (!runner.IsRequestFinish)
+                TrackingObject poll = null;
+                while (true)
                 {
                     Thread.Sleep(PollInterval);
-                    TrackingObject poll = _cc.SetParameters(null, "YSIUploadStatus", token, url);
-                    _cc.Table.Run(poll, 1);
-                    object bytes = poll.Result(ApiNames.YSIBytes);
-                    if (bytes is long && !runner.IsRequestFinish) Report((long)bytes, _factor);
+                    if (runner.IsRequestFinish) break;
+                    object bytes = poll != null ? poll.Result(ApiNames.YSIBytes) : null;
+                    if (bytes is long) Report((long)bytes, _factor);
+                    poll = _cc.SetParameters(null, "YSIUploadStatus", token, url);
+                    _cc.Table.Run(poll, 0);
                 }
             });
         }

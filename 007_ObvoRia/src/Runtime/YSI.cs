@@ -202,6 +202,8 @@ namespace ObvoRia.Comm.YSI
             long offset = ResumeOffset(status, bytes);
             long length = source != null ? source.Length : new FileInfo(fileName).Length;
             wr.ContentType = "multipart/form-data; boundary=" + Boundary;
+            // The file is streamed as it is read, not first held in memory.
+            wr.AllowWriteStreamBuffering = false;
             return Head(fileId, fileName, offset).Length + (length - offset) + Tail().Length;
         }
 
