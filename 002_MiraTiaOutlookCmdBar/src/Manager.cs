@@ -117,8 +117,10 @@ namespace MiraTia.Outlook.CmdBar
 
 		public void Deactivate(Inspector inspector)
         {
-			// Only inspectors seen by NewInspector are passed on.
-			if (inspectors.ContainsKey(inspector))
+			// Only inspectors whose objects were created are passed on: one still waiting for its
+			// window has none.
+			IntPtr windowHandle;
+			if (inspectors.TryGetValue(inspector, out windowHandle) && windowHandle != IntPtr.Zero)
 			{
 				foreach (IOLObject olObject in olObjects)
 				{
@@ -130,8 +132,10 @@ namespace MiraTia.Outlook.CmdBar
 		public void Close(Inspector inspector)
 		{
 			// Close does not remove the inspector from the dictionary, so a later NewInspector for
-			// the same object throws on Add.
-			if (inspectors.ContainsKey(inspector))
+			// the same object throws on Add. As in Deactivate, an inspector still waiting for its
+			// window has nothing to close.
+			IntPtr windowHandle;
+			if (inspectors.TryGetValue(inspector, out windowHandle) && windowHandle != IntPtr.Zero)
 			{
 				foreach (IOLObject olObject in olObjects)
 				{

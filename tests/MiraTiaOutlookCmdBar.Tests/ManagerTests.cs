@@ -114,12 +114,16 @@ namespace MiraTia.Outlook.CmdBar.Tests
             using (Manager manager = new Manager())
             {
                 manager.AddMenuPopup("Courier", "courier", 30002, 0, false, true, true);
-                RecordingInspector later = new RecordingInspector(), now = new RecordingInspector();
+                RecordingInspector later = new RecordingInspector(), now = new RecordingInspector(), closed = new RecordingInspector();
 
                 manager.NewInspector(later, IntPtr.Zero);
                 manager.Activate(later, IntPtr.Zero);
                 manager.Deactivate(new RecordingInspector());
                 Assert.Equal(0, later.WordMailChecks);
+                manager.NewInspector(closed, IntPtr.Zero);
+                manager.Deactivate(closed);
+                manager.Close(closed);
+                Assert.Equal(0, closed.WordMailChecks);
 
                 Assert.Throws<CreationStarted>(() => manager.Activate(later, (IntPtr)1));
                 Assert.Equal(1, later.WordMailChecks);
