@@ -163,20 +163,16 @@ def courier_status(h):
 
 def courier(h, op, rest):
     st = h.state
-    if op == "psalt":
+    if op in ("psalt", "salt"):
         email = h.form.get("emailaddr", "")
         if email not in st.users:
             raise error(404, "unknown user")
         sid, salt = secrets.token_hex(8), new_salt()
         st.pending[sid] = (email, salt)
-        raise Reply(200, {"psalt": st.users[email]["psalt"], "salt": salt, "session_id": sid})
-    if op == "salt":
-        email = h.form.get("emailaddr", "")
-        if email not in st.users:
-            raise error(404, "unknown user")
-        sid, salt = secrets.token_hex(8), new_salt()
-        st.pending[sid] = (email, salt)
-        raise Reply(200, {"salt": salt, "session_id": sid})
+        fields = {"salt": salt, "session_id": sid}
+        if op == "psalt":
+            fields["psalt"] = st.users[email]["psalt"]
+        raise Reply(200, fields)
     if op == "login":
         pending = st.pending.pop(h.form.get("session_id", ""), None)
         if pending is None:

@@ -11,29 +11,13 @@ namespace ObvoRia.Tests
     /// The blocking, Async and End forms of CourierService, and the rules the transfer rests on.
     /// </summary>
     [Collection("server")]
-    public class CourierServiceTests : IDisposable
+    public class CourierServiceTests : TempFiles
     {
         private readonly ServerFixture server;
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "service-" + Guid.NewGuid().ToString("N"));
 
         public CourierServiceTests(ServerFixture server)
         {
             this.server = server;
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
-        private string MakeFile(int length)
-        {
-            string path = Path.Combine(dir, "file-" + length + ".bin");
-            byte[] data = new byte[length];
-            new Random(length).NextBytes(data);
-            File.WriteAllBytes(path, data);
-            return path;
         }
 
         private CourierService Service(string url = null)

@@ -16,20 +16,13 @@ namespace ObvoRia.Tests
     /// Courier's public async API against the server stand-in.
     /// </summary>
     [Collection("server")]
-    public class CourierTests : IDisposable
+    public class CourierTests : TempFiles
     {
         private readonly ServerFixture server;
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "courier-" + Guid.NewGuid().ToString("N"));
 
         public CourierTests(ServerFixture server)
         {
             this.server = server;
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
         }
 
         private Courier LoggedIn(string url = null)
@@ -40,15 +33,6 @@ namespace ObvoRia.Tests
             courier.SetLoginAsync(ServerFixture.User, ServerFixture.Password, new TrackingObject());
             Assert.Equal(ResultCode.Success, login.Get().Result.Code);
             return courier;
-        }
-
-        private string MakeFile(int length)
-        {
-            string path = Path.Combine(dir, "file-" + length + ".bin");
-            byte[] data = new byte[length];
-            new Random(length).NextBytes(data);
-            File.WriteAllBytes(path, data);
-            return path;
         }
 
         private static IClientResult1 Profile(Courier courier)

@@ -12,20 +12,13 @@ namespace ObvoRia.Tests
     /// YouSendIt's jobs against the server stand-in's YSI API, over HTTPS.
     /// </summary>
     [Collection("server")]
-    public class YouSendItTests : IDisposable
+    public class YouSendItTests : TempFiles
     {
         private const string Host = "api.ysi-test.example:8443";
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "ysi-" + Guid.NewGuid().ToString("N"));
         private readonly YouSendIt ysi = new YouSendIt(null, Host);
 
         public YouSendItTests(ServerFixture server)
         {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
         }
 
         private ServiceResult Login(string user, string password)
@@ -53,10 +46,7 @@ namespace ObvoRia.Tests
             Assert.Equal(ResultCode.Success, prepared.Result.Code);
             string id = prepared.Values["itemId"];
 
-            path = Path.Combine(dir, "report.bin");
-            byte[] data = new byte[length];
-            new Random(length).NextBytes(data);
-            File.WriteAllBytes(path, data);
+            path = MakeFile(length, "report.bin");
             Wait<UploadFileYCompletedArgs> upload = new Wait<UploadFileYCompletedArgs>();
             ysi.UploadFileYCompleted += (s, e) => upload.Set(e);
             ysi.UploadFileAsync(id, prepared.Values["uploadUrl"], path, new TrackingObject());

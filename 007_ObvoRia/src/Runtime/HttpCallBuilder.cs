@@ -143,10 +143,15 @@ namespace ObvoRia.SiteSvc
         private void Report(long bytes, float factor)
         {
             if (_total <= 0) return;
-            int pct = (int)(100 * factor * Math.Min(bytes, _total) / _total);
+            int pct = Percent(bytes, _total, factor);
             if (pct <= _lastPct) return;
             _lastPct = pct;
             _cc.Event(new ProgressChangedEventArgs(pct, _us));
+        }
+
+        static int Percent(long done, long total, float factor)
+        {
+            return (int)(100 * factor * Math.Min(done, total) / total);
         }
 
         /// <summary>
@@ -155,7 +160,7 @@ namespace ObvoRia.SiteSvc
         /// </summary>
         internal static int TransferFileProgress(Client cc, object us, long done, long total, int cpct, float factor)
         {
-            int pct = total > 0 ? (int)(100 * factor * Math.Min(done, total) / total) : 0;
+            int pct = total > 0 ? Percent(done, total, factor) : 0;
             if (pct > cpct)
             {
                 cc.Event(new ProgressChangedEventArgs(pct, us));
