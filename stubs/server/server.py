@@ -61,7 +61,7 @@ class State:
         self.zs_sessions = {}  # zssid -> email
         self.tokens = {}  # YSI token -> {email, guest}
         self.items = {}  # YSI item id -> item
-        self.downloads = {}  # one-time download path -> item id
+        self.downloads = {}  # one-time download path -> (item id, offset)
         os.makedirs(args.store, exist_ok=True)
 
     def account_hash(self, email):
@@ -474,7 +474,7 @@ def ysi_upload(h, item_id):
 
 
 def ysi_download(h, item_id):
-    """A resumed download (a Range header) gets the bytes; any other a redirect to them."""
+    """A redirect to the bytes, from the offset a resumed download (a Range header) names."""
     st = h.state
     check_signature(h)
     item = st.items.get(item_id)
@@ -482,23 +482,19 @@ def ysi_download(h, item_id):
         raise error(404, "unknown item", 404)
     if item["password"] and h.query.get("password") != item["password"]:
         raise error(403, "password required", 403)
-    data = open(st.path("ysi-" + item_id), "rb").read()
     rng = h.headers.get("Range")
-    if rng:
-        start = int(rng.partition("=")[2].partition("-")[0])
-        raise Reply(206, body=data[start:], content_type="application/octet-stream",
-                    headers=[("Content-Range", "bytes %d-%d/%d" % (start, len(data) - 1, len(data)))])
+    start = int(rng.partition("=")[2].partition("-")[0]) if rng else 0
     path = "dl/%s/%s" % (item_id, secrets.token_hex(8))
-    st.downloads[path] = item_id
+    st.downloads[path] = (item_id, start)
     location = "%s/%s" % (h.host_url(), path)
     raise Reply(302, {"url": location}, headers=[("Location", location)])
 
 
 def ysi_fetch(h, path):
-    item_id = h.state.downloads.pop(path, None)
+    item_id, start = h.state.downloads.pop(path, (None, 0))
     if item_id is None:
         raise error(404, "unknown download", 404)
-    raise Reply(200, body=open(h.state.path("ysi-" + item_id), "rb").read(), content_type="application/octet-stream")
+    raise Reply(200, body=open(h.state.path("ysi-" + item_id), "rb").read()[start:], content_type="application/octet-stream")
 
 
 def main():

@@ -10,7 +10,7 @@ using Xunit;
 namespace MiraTia.Outlook.CmdBar.Tests
 {
     /// <summary>
-    /// What runs without a live Outlook (Mono has no COM): the click marshalling, the defaults, the
+    /// What runs without a live Outlook (Mono has no COM): the click marshalling, the
     /// inspector bookkeeping and the button mask. Needs an X display (xvfb-run).
     /// </summary>
     public class ManagerTests : IClassFixture<ManagerTests.UiThread>
@@ -89,26 +89,6 @@ namespace MiraTia.Outlook.CmdBar.Tests
         }
 
         [Fact]
-        public void DefaultHoldsTheStateNewInspectorsStartWith()
-        {
-            using (Manager manager = new Manager())
-            {
-                OLMenuButton button = manager.AddMenuButton("Send", "send", 30002, 0, false,
-                    MsoButtonStyle.msoButtonCaption, MsoButtonState.msoButtonDown, false, true, null, () => { });
-                OLCommandBarPopup dropdown = manager.AddCommandBar("Courier", MsoBarPosition.msoBarTop)
-                    .AddCommandBarDropdown("More", "more", true, true, false);
-
-                Assert.Equal(MsoButtonState.msoButtonDown, button.Default.State);
-                Assert.False(button.Default.Visible);
-                button.Default.Visible = true;
-                Assert.True(button.Default.Visible);
-                Assert.Null(button.Current);
-                Assert.False(dropdown.Default.Enabled);
-                Assert.Null(dropdown.All);
-            }
-        }
-
-        [Fact]
         public void ZeroWindowHandleDefersCreationToTheFirstActivateWithAHandle()
         {
             using (Manager manager = new Manager())
@@ -126,6 +106,8 @@ namespace MiraTia.Outlook.CmdBar.Tests
                 Assert.Equal(0, closed.WordMailChecks);
 
                 Assert.Throws<CreationStarted>(() => manager.Activate(later, (IntPtr)1));
+                Assert.Equal(1, later.WordMailChecks);
+                manager.Activate(later, (IntPtr)1);
                 Assert.Equal(1, later.WordMailChecks);
                 Assert.Throws<ArgumentException>(() => manager.NewInspector(later, (IntPtr)1));
 

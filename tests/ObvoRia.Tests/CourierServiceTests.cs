@@ -176,6 +176,7 @@ namespace ObvoRia.Tests
                 ICommandResult1 profile = svc.GetProfile();
                 Assert.Equal(ResultCode.ServiceError, profile.Code);
                 Assert.Equal(451, profile.ServerErrorId);
+                Assert.Equal("bad session", profile.ServerMessage);
             }
         }
     }

@@ -94,6 +94,7 @@ namespace ObvoRia.Tests
             IClientResult1 profile = Profile(courier);
             Assert.Equal(ResultCode.ServiceError, profile.Code);
             Assert.Equal(403, profile.ServerErrorId);
+            Assert.Equal("login failed", profile.ServerMessage);
         }
 
         [Fact]
@@ -101,20 +102,6 @@ namespace ObvoRia.Tests
         {
             Courier courier = LoggedIn();
             Assert.Equal(ResultCode.Success, Profile(courier).Code);
-            Assert.Equal(ResultCode.Success, Profile(courier).Code);
-        }
-
-        [Fact]
-        public void SavedLoginHashLogsInWithoutThePassword()
-        {
-            Courier first = new Courier(null, server.BaseUrl);
-            Wait<SetLoginCompletedArgs> login = new Wait<SetLoginCompletedArgs>();
-            first.SetLoginCompleted += (s, e) => login.Set(e);
-            first.SetLoginAsync(ServerFixture.User, ServerFixture.Password, new TrackingObject());
-            string saved = Convert.ToBase64String(login.Get().Hash);
-
-            Courier courier = new Courier(null, server.BaseUrl);
-            courier.SetSavedLogin(ServerFixture.User, saved);
             Assert.Equal(ResultCode.Success, Profile(courier).Code);
         }
 

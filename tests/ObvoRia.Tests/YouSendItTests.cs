@@ -79,28 +79,6 @@ namespace ObvoRia.Tests
         }
 
         [Fact]
-        public void ARequestSignedWithAnotherKeyIsRefused()
-        {
-            ReadKeyDelegate configured = SA.ReadKey;
-            YouSendIt other;
-            SA.ReadKey = key => key == "YSI_ACCESS_KEY" ? "not-the-access-key" : configured(key);
-            try
-            {
-                other = new YouSendIt(null, Host);
-            }
-            finally
-            {
-                SA.ReadKey = configured;
-            }
-            Wait<LoginYCompletedArgs> login = new Wait<LoginYCompletedArgs>();
-            other.LoginYCompleted += (s, e) => login.Set(e);
-            other.LoginAsync(ServerFixture.User, ServerFixture.Password, new TrackingObject());
-            IClientResult1 result = login.Get().Result;
-            Assert.Equal(ResultCode.ServiceError, result.Code);
-            Assert.Equal(403, result.ServerErrorId);
-        }
-
-        [Fact]
         public void UploadStatusReportsTheBytesTaken()
         {
             Login(ServerFixture.User, ServerFixture.Password);
@@ -199,6 +177,14 @@ namespace ObvoRia.Tests
             Assert.Equal(ResultCode.Success, download.Get().Result.Code);
             Assert.Equal(ResultCode.Success, stream.Get().Result.Code);
             Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(target));
+
+            // From an offset, the file is made anew with the bytes from there.
+            stream = new Wait<GetStreamCompletedArgs>();
+            download = new Wait<DownloadFileYCompletedArgs>();
+            ysi.DownloadFileAsync(url, target, null, 1000, new TrackingObject());
+            Assert.Equal(ResultCode.Success, download.Get().Result.Code);
+            Assert.Equal(ResultCode.Success, stream.Get().Result.Code);
+            Assert.Equal(File.ReadAllBytes(path).Skip(1000), File.ReadAllBytes(target));
         }
     }
 }

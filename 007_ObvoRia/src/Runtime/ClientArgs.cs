@@ -57,8 +57,6 @@ namespace ObvoRia
 
         public string FileID { get { return _info.FileID; } }
         public string RecipientUrl { get { return _info.RecipientUrl; } }
-        public string SenderUrl { get { return _info.SenderUrl; } }
-        public string ConfigUrl { get { return _info.ConfigUrl; } }
     }
 
     /// <summary>

@@ -206,22 +206,12 @@ namespace ObvoRia
     internal class UploadInfo
     {
         public string FileID { get; private set; }
-        public string RemoteFileName { get; private set; }
         public string RecipientUrl { get; private set; }
-        public string SenderUrl { get; private set; }
-        public string ConfigUrl { get; private set; }
-        public long BlockSize { get; private set; }
-        public long Offset { get; private set; }
 
         internal void SetInitResult(IInitResult r)
         {
             FileID = r.FileID;
-            RemoteFileName = r.RemoteFileName;
             RecipientUrl = r.RecipientUrl;
-            SenderUrl = r.SenderUrl;
-            ConfigUrl = r.ConfigUrl;
-            BlockSize = r.BlockSize;
-            Offset = r.Offset;
         }
     }
 }

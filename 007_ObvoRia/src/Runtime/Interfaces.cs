@@ -21,10 +21,7 @@ namespace ObvoRia
         void ReInitUploadAsync(string fn, string id, object us);
     }
 
-    public interface ICourierObject
-    {
-        ICourier CourierObject { get; }
-    }
+    public interface ICourierObject { }
 
     public interface ICourierSvc1 { }
 
@@ -36,7 +33,6 @@ namespace ObvoRia
     public interface IDataPairList
     {
         string this[string key] { get; }
-        int Count { get; }
     }
 
     /// <summary>

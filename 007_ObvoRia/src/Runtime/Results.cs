@@ -42,15 +42,11 @@ namespace ObvoRia
     /// <summary>
     /// Kinds of session failure a session-bound command can meet.
     /// </summary>
-    internal enum SessionFailure
-    {
-        None
-    }
+    internal enum SessionFailure { }
 
     internal interface IClientTask
     {
         object UserState { get; set; }
-        bool IsCanceled { get; }
         void Cancel();
         event EventHandler OnCanceled;
     }
@@ -69,10 +65,7 @@ namespace ObvoRia
         string Response { get; }
     }
 
-    internal interface ICommandResult
-    {
-        ObvoRia.SiteSvc.SimpleValueList Data { get; }
-    }
+    internal interface ICommandResult { }
 
     internal interface ILoginResult : IWZCApiResult
     {
@@ -116,8 +109,6 @@ namespace ObvoRia
         string FileID { get; }
         string RemoteFileName { get; }
         string RecipientUrl { get; }
-        string SenderUrl { get; }
-        string ConfigUrl { get; }
         long BlockSize { get; }
         long Offset { get; }
     }
@@ -148,12 +139,10 @@ namespace ObvoRia
     internal class InitResult : ClientResult, IInitResult, IInitResult1
     {
         public string FileID { get; internal set; }
-        public string RemoteFileName { get; internal set; }
-        public string RecipientUrl { get; internal set; }
-        public string SenderUrl { get; internal set; }
-        public string ConfigUrl { get; internal set; }
-        public long BlockSize { get; internal set; }
-        public long Offset { get; internal set; }
+        public string RemoteFileName { get; }
+        public string RecipientUrl { get; }
+        public long BlockSize { get; }
+        public long Offset { get; }
         public IDataPairList UriList { get; internal set; }
     }
 
@@ -169,12 +158,6 @@ namespace ObvoRia
             if (r.OK)
             {
                 ir.FileID = r.FileID;
-                ir.RemoteFileName = r.RemoteFileName;
-                ir.RecipientUrl = r.RecipientUrl;
-                ir.SenderUrl = r.SenderUrl;
-                ir.ConfigUrl = r.ConfigUrl;
-                ir.BlockSize = r.BlockSize;
-                ir.Offset = r.Offset;
             }
             return ir;
         }

@@ -22,7 +22,7 @@ namespace ObvoRia.SiteSvc
         protected int? _parsedErrorNo;
         protected string _value_sep = ApiNames.KVSep1;
         protected string _zap_del = string.Empty;
-        private string _message = string.Empty;
+        protected string _serverMessage = string.Empty;
 
         public event EventHandler Done;
         public event EventHandler<ClientEventArgs> EventComplete;
@@ -48,13 +48,13 @@ namespace ObvoRia.SiteSvc
         public CallStatus Status { get { return _call_status; } }
         public bool OK { get { return _call_status == CallStatus.OK; } }
         public int ServerErrorId { get { return _parsedErrorNo ?? 0; } }
-        public string ServerMessage { get { return _message; } }
+        public string ServerMessage { get { return _serverMessage; } }
 
         public void RepresentException(Exception ex)
         {
             if (ex == null) return;
             _call_status = CallStatus.Exception;
-            _message = ex.Message;
+            _serverMessage = ex.Message;
         }
 
         #endregion
@@ -63,7 +63,7 @@ namespace ObvoRia.SiteSvc
         {
             _call_status = CallStatus.OK;
             _parsedErrorNo = null;
-            _message = string.Empty;
+            _serverMessage = string.Empty;
         }
 
         internal void DoAction()
@@ -136,7 +136,7 @@ namespace ObvoRia.SiteSvc
             int number;
             _call_status = CallStatus.AppError;
             _parsedErrorNo = int.TryParse(msg, out number) ? number : 0;
-            _message = string.IsNullOrEmpty(sts) ? msg : sts;
+            _serverMessage = string.IsNullOrEmpty(sts) ? msg : sts;
         }
 
         internal void onComplete(ClientEventArgs e)

@@ -32,12 +32,10 @@ namespace ObvoRia
         /// </summary>
         public string Value { get; private set; }
         public object UserState { get; set; }
-        public bool IsCanceled { get; private set; }
         public event EventHandler OnCanceled;
 
         public void Cancel()
         {
-            IsCanceled = true;
             EventHandler handler = OnCanceled;
             if (handler != null) handler(this, EventArgs.Empty);
         }

@@ -68,7 +68,6 @@ namespace ObvoRia.Comm.YSI
     {
         internal ServiceResult(string serviceName, string response, IWZCApiResult status)
         {
-            ServiceName = serviceName;
             Response = response ?? string.Empty;
             Result = ResultMapper.GetResult(status);
             SimpleValueList values = new SimpleValueList();
@@ -94,7 +93,6 @@ namespace ObvoRia.Comm.YSI
             Values = values;
         }
 
-        public string ServiceName { get; private set; }
         public string Response { get; private set; }
         public IClientResult1 Result { get; private set; }
         public IDataPairList Values { get; private set; }

@@ -17,7 +17,6 @@ namespace ObvoRia.SiteSvc {
 		protected bool _wasErrorWasInvalidCred;
 		protected bool _wasErrorSessionFailure;
 		protected string _sessionCookie;
-		protected string _serverMessage = string.Empty;
 
 		public bool WasErrorBadSession { 
 			get { 
@@ -49,7 +48,7 @@ namespace ObvoRia.SiteSvc {
 		public virtual void Invoke() { DoAction(); }
 
 		protected override void ParseError(string msg, string sts = null) {
-			base.ParseError(msg);
+			base.ParseError(msg, sts);
 			// Only an application error with server error number 451 marks the session as bad;
 			// every other error clears the flag.
 			_wasErrorBadSession = _call_status == CallStatus.AppError

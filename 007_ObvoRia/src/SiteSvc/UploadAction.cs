@@ -96,7 +96,5 @@ namespace ObvoRia.SiteSvc
         public string RemoteFileName { get { return _remoteFileName; } }
         public string FileID { get { return _fileID; } }
         public string RecipientUrl { get { return string.Empty; } }
-        public string SenderUrl { get { return string.Empty; } }
-        public string ConfigUrl { get { return string.Empty; } }
     }
 }
