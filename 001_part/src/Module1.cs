@@ -925,16 +925,20 @@ internal unsafe partial class Module1
             end++;
         }
         int length = (int)(end - description);
-        // When the caller's buffer is shorter than the stored text, the required size including
-        // the terminator is written back and 0 is returned, so a caller can query the size first
-        // with a count of 0.
-        if (pcchwErrorDesc != null && *pcchwErrorDesc < length)
+        // When the caller's buffer has no room for the stored text and its terminator, the
+        // required size including the terminator is written back and 0 is returned, so a caller
+        // can query the size first with a count of 0.
+        if (pcchwErrorDesc != null && *pcchwErrorDesc <= length)
         {
             *pcchwErrorDesc = length + 1;
             return 0;
         }
-        // This dereferences pcchwErrorDesc without a null check; a null count pointer with a
-        // non-empty description reaches here. A failed copy resets the count to 0 and returns 0.
+        // With no count there is no buffer size to copy into, so nothing is copied.
+        if (pcchwErrorDesc == null)
+        {
+            return 0;
+        }
+        // A failed copy resets the count to 0 and returns 0.
         if (wcscpy_s(pwszErrorDecc, (uint)(*pcchwErrorDesc), description) != 0)
         {
             *pcchwErrorDesc = 0;
