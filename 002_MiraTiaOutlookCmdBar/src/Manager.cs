@@ -131,9 +131,8 @@ namespace MiraTia.Outlook.CmdBar
 
 		public void Close(Inspector inspector)
 		{
-			// Close does not remove the inspector from the dictionary, so a later NewInspector for
-			// the same object throws on Add. As in Deactivate, an inspector still waiting for its
-			// window has nothing to close.
+			// As in Deactivate, an inspector still waiting for its window has nothing to close. The
+			// inspector is then forgotten, so the same object can be registered again.
 			IntPtr windowHandle;
 			if (inspectors.TryGetValue(inspector, out windowHandle) && windowHandle != IntPtr.Zero)
 			{
@@ -142,6 +141,7 @@ namespace MiraTia.Outlook.CmdBar
 					olObject.Close(inspector);
 				}
 			}
+			inspectors.Remove(inspector);
 		}
 
 		/// <summary>

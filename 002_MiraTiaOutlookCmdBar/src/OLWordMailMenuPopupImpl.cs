@@ -94,8 +94,12 @@ namespace MiraTia.Outlook.CmdBar
 
         protected override void DoDeleteMenuPopup()
         {
-			// FindControl can return null when no control has the tag, and Delete would then fail.
+			// FindControl returns null when no control has the tag; there is then nothing to delete.
 			CommandBarControl oControl = FindControlObj();
+			if (oControl == null)
+			{
+				return;
+			}
 			oControl.Delete(true);
 			Marshal.ReleaseComObject(oControl);
 		}
@@ -198,14 +202,17 @@ namespace MiraTia.Outlook.CmdBar
 		}
 
 		/// <summary>
-		/// Releases the control, marks Normal as saved and restores the earlier context, even when
-		/// the control release throws.
+		/// Releases the control, if one was found, marks Normal as saved and restores the earlier
+		/// context, even when the control release throws.
 		/// </summary>
 		private void ReleaseControlObj(CommandBarControl control, object context)
 		{
 			try
 			{
-				Marshal.ReleaseComObject(control);
+				if (control != null)
+				{
+					Marshal.ReleaseComObject(control);
+				}
 			}
 			finally
 			{
@@ -258,8 +265,12 @@ namespace MiraTia.Outlook.CmdBar
 			CommandBarControl control = GetControlObj(out context);
 			try
 			{
-				// The cached value and the control change together, inside the switched context.
-				this.visible = control.Visible = visible;
+				// The cached value and the control change together, inside the switched context; with
+				// no control on the active menu bar neither changes.
+				if (control != null)
+				{
+					this.visible = control.Visible = visible;
+				}
 			}
 			finally
 			{
@@ -280,7 +291,10 @@ namespace MiraTia.Outlook.CmdBar
 			{
 				// Same as setVisible: the context is switched to Normal for the change and always
 				// restored.
-				this.enabled = control.Enabled = enabled;
+				if (control != null)
+				{
+					this.enabled = control.Enabled = enabled;
+				}
 			}
 			finally
 			{

@@ -300,9 +300,8 @@ namespace MiraTia.Outlook.CmdBar
         /// </summary>
         private static byte[] GetDIImageBytes(Bitmap image)
         {
-            // The pixel format is not converted, so the 32 bits per pixel in the header are only
-            // right when the image is 32bpp.
-            BitmapData lockedImage = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, image.PixelFormat);
+            // The pixels are read as 32bpp ARGB whatever the image's own format, as the header says.
+            BitmapData lockedImage = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             try
             {
                 using (MemoryStream ms = new MemoryStream())
@@ -318,10 +317,9 @@ namespace MiraTia.Outlook.CmdBar
                         writer.Write((ushort)32);
                         writer.Write((uint)0);
                         writer.Write((uint)0);
-                        // The resolutions are written as floats into the 4-byte pixels-per-meter
-                        // fields, unlike the int casts in the mask writer.
-                        writer.Write(image.HorizontalResolution);
-                        writer.Write(image.VerticalResolution);
+                        // The resolutions are written as ints, as in the mask writer.
+                        writer.Write((int)image.HorizontalResolution);
+                        writer.Write((int)image.VerticalResolution);
                         writer.Write((uint)0);
                         writer.Write((uint)0);
                         byte[] imageData = new byte[lockedImage.Stride];

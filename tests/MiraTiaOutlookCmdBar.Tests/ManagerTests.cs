@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
@@ -104,6 +106,7 @@ namespace MiraTia.Outlook.CmdBar.Tests
                 manager.Deactivate(closed);
                 manager.Close(closed);
                 Assert.Equal(0, closed.WordMailChecks);
+                manager.NewInspector(closed, IntPtr.Zero);
 
                 Assert.Throws<CreationStarted>(() => manager.Activate(later, (IntPtr)1));
                 Assert.Equal(1, later.WordMailChecks);
@@ -114,6 +117,63 @@ namespace MiraTia.Outlook.CmdBar.Tests
                 Assert.Throws<CreationStarted>(() => manager.NewInspector(now, (IntPtr)2));
                 Assert.Equal(1, now.WordMailChecks);
             }
+        }
+
+        /// <summary>
+        /// A Word-mail button: PasteFace takes the face from the clipboard and, as Word does, leaves
+        /// its own face and mask formats there.
+        /// </summary>
+        private class PastingButton : CommandBarButton
+        {
+            public byte[] Face;
+            public int Id { get { return 0; } }
+            public string Caption { get; set; }
+            public string Tag { get; set; }
+            public bool BeginGroup { get; set; }
+            public bool Visible { get; set; }
+            public bool Enabled { get; set; }
+            public void Delete(object Temporary) { }
+            public MsoButtonStyle Style { get; set; }
+            public MsoButtonState State { get; set; }
+            public stdole.IPictureDisp Picture { get; set; }
+            public stdole.IPictureDisp Mask { get; set; }
+            public event _CommandBarButtonEvents_ClickEventHandler Click { add { } remove { } }
+
+            public void PasteFace()
+            {
+                MemoryStream face = Clipboard.GetDataObject().GetData("WordFace") as MemoryStream;
+                Face = face == null ? null : face.ToArray();
+                DataObject left = new DataObject();
+                left.SetData("WordFace", false, new MemoryStream(new byte[64]));
+                left.SetData("WordMask", false, new MemoryStream(new byte[8]));
+                Clipboard.SetDataObject(left);
+            }
+        }
+
+        [Fact]
+        public void WordMailFaceIsPastedAsA32BitImageInTheFormatsWordLeft()
+        {
+            PastingButton button = new PastingButton();
+            string kept = null;
+            ui.Run(() =>
+            {
+                Clipboard.SetText("the user's text");
+                using (Bitmap image = new Bitmap(4, 2, PixelFormat.Format24bppRgb))
+                {
+                    using (Graphics g = Graphics.FromImage(image))
+                        g.Clear(Color.Red);
+                    PictureUtil.SetButtonFace(button, image, false);
+                    Assert.Null(button.Face);
+                    PictureUtil.SetButtonFace(button, image, false);
+                }
+                kept = Clipboard.GetText();
+            });
+
+            Assert.Equal("the user's text", kept);
+
+            Assert.Equal(40 + 4 * 2 * 4, button.Face.Length);
+            Assert.Equal(32, BitConverter.ToUInt16(button.Face, 14));
+            Assert.Equal(new byte[] { 0, 0, 255, 255 }, new ArraySegment<byte>(button.Face, 40, 4));
         }
 
         [Fact]
