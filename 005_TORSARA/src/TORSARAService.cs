@@ -69,13 +69,12 @@ namespace TORSARA
         }
 
         /// <summary>
-        /// Swaps the red and blue bytes of a COLORREF-style 0x00BBGGRR value into ARGB order. The
-        /// high byte is kept as alpha, so 0x000000FF becomes 0x00FF0000, which is red with alpha 0;
-        /// ImageWatermarker later replaces that alpha with 200.
+        /// Swaps the red and blue bytes of a COLORREF-style 0x00BBGGRR value into ARGB order, as an
+        /// opaque colour: 0x000000FF becomes 0xFFFF0000, red. The watermarkers may lower its alpha.
         /// </summary>
         public void SetColor(int color)
         {
-            int constMask = unchecked((int)0xff00ff00) & color;
+            int constMask = unchecked((int)0xff000000) | (0x0000ff00 & color);
             int rMask = (0xff & color) << 16;
             int bMask = (0xff0000 & color) >> 16;
             int finalColor = constMask | rMask | bMask;

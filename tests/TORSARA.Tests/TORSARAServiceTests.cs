@@ -116,7 +116,7 @@ namespace TORSARA.Tests
         }
 
         [Fact]
-        public void GifAndBmpKeepTheirFormatOtherImagesBecomeJpeg()
+        public void ImagesKeepTheirFormat()
         {
             string gif = WhiteImage("a.gif", ImageFormat.Gif);
             string bmp = WhiteImage("a.bmp", ImageFormat.Bmp);
@@ -126,7 +126,7 @@ namespace TORSARA.Tests
 
             using (Image image = Image.FromFile(gif)) Assert.Equal(ImageFormat.Gif, image.RawFormat);
             using (Image image = Image.FromFile(bmp)) Assert.Equal(ImageFormat.Bmp, image.RawFormat);
-            using (Image image = Image.FromFile(png)) Assert.Equal(ImageFormat.Jpeg, image.RawFormat);
+            using (Image image = Image.FromFile(png)) Assert.Equal(ImageFormat.Png, image.RawFormat);
         }
 
         [Fact]
@@ -218,6 +218,19 @@ namespace TORSARA.Tests
             double[][] stamps = Stamps(bottom);
             Assert.Equal(2, stamps.Length);
             Assert.True(stamps[1][1] + stamps[1][3] <= 300, string.Join(" ", stamps[1]));
+
+            string right = TwoPagePdf();
+            Assert.True(Service("CONFIDENTIAL", 2).AddWatermark(right));
+            double[] aligned = Stamps(right)[0];
+            Assert.True(aligned[0] + aligned[2] > 590 && aligned[0] + aligned[2] <= 601, string.Join(" ", aligned));
+
+            // Vertical text longer than the page is scaled down to the page's height.
+            string centre = TwoPagePdf();
+            TORSARAService tall = Service("CONFIDENTIAL", 4, 90);
+            tall.SetSize(120);
+            Assert.True(tall.AddWatermark(centre));
+            double[] upright = Stamps(centre)[0];
+            Assert.True(upright[1] >= -1 && upright[1] + upright[3] <= 901, string.Join(" ", upright));
         }
 
         [Fact]

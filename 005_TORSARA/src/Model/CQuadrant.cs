@@ -49,10 +49,8 @@ namespace TORSARA.Model
                 return zoom;
             }
 
-            // The vertical branch compares 3 * height against fontWidth but then scales by 3 *
-            // width / fontWidth, so the values differ from the base class whenever the region is
-            // not square.
-            zoom = (3.0 * this.height) / this.fontWidth > 1 ? 1 : (3.0 * this.width) / this.fontWidth;
+            // Vertical text may span the full column of three cells, as in the base class.
+            zoom = (3.0 * this.height) / this.fontHeight > 1 ? 1 : (3.0 * this.height) / this.fontHeight;
             if ((this.fontHeight * zoom) / this.length < DPI_LIMIT)
             {
                 zoom = (1.0 * DPI_LIMIT * this.length) / this.fontHeight;

@@ -38,9 +38,8 @@ namespace TORSARA.Model
             {
                 if (this.angle == 0)
                 {
-                    // Math.Abs turns a negative start into a positive one, so text wider than the
-                    // canvas does not begin at x = 0.
-                    startPoint.X = Math.Abs((int)(3 * this.width - this.fontWidth * GetZoom()));
+                    // Clamped at 0, so text wider than the canvas starts at the left edge.
+                    startPoint.X = Math.Max(0, (int)(3 * this.width - this.fontWidth * GetZoom()));
                     startPoint.Y = (this.height - (int)(this.fontHeight * GetZoom())) / 2;
                 }
                 else if (this.angle == 45)

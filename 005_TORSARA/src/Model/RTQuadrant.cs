@@ -36,9 +36,9 @@ namespace TORSARA.Model
             {
                 if (this.angle == 0)
                 {
-                    // Unlike the RB case, this start is divided by the text length, so it lands
-                    // near the left edge. Example: 3 * 300 - 400 = 500, and 500 / 10 gives 50.
-                    startPoint.X = Math.Abs((int)(3 * this.width - this.fontWidth * GetZoom())) / this.length;
+                    // Right-aligned as in the RB case, and clamped at 0 when the scaled text is
+                    // wider than the canvas.
+                    startPoint.X = Math.Max(0, (int)(3 * this.width - this.fontWidth * GetZoom()));
                     startPoint.Y = 2 * this.height + (this.height - (int)(this.fontHeight * GetZoom())) / 2;
                 }
                 else if (this.angle == 45)

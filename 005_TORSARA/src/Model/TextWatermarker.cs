@@ -59,14 +59,14 @@ namespace TORSARA.Model
         public string Font
         {
             // Returns the stored name only if a Font can be built from it and falls back to Arial
-            // otherwise. The probe Font is never disposed.
+            // otherwise.
             get
             {
                 //判断字体是否存在
                 try
                 {
-                    Font fc = new Font(this.font, 10.0f);
-                    return this.font;
+                    using (Font fc = new Font(this.font, 10.0f))
+                        return this.font;
                 }
                 catch (Exception)
                 {

@@ -67,13 +67,14 @@ namespace TORSARA.WatermarkerUtil
 			}
 			try
 			{
-				destImage.Save(this.destFile, GetImageFormat(this.destFile));
+				// With the same path the image is saved beside the source first, then moved over it.
+				destImage.Save(isSame ? this.destFile + ".tmp" : this.destFile, GetImageFormat(this.destFile));
 				if (isSame)
 				{
 					// The source is deleted before the move because File.Move fails when the
 					// target already exists.
 					System.IO.File.Delete(this.sourceFile);
-					File.Move(this.destFile, this.sourceFile);
+					File.Move(this.destFile + ".tmp", this.sourceFile);
 				}
 			}
 			catch (Exception)
@@ -157,6 +158,8 @@ namespace TORSARA.WatermarkerUtil
 
 			g.DrawString(options.TextWaterMarker.Text, waterFont, brush, point.X, point.Y);
 			g.Dispose();
+			waterFont.Dispose();
+			brush.Dispose();
 
 
 			return bitmap;

@@ -51,11 +51,12 @@ namespace TORSARA.WatermarkerUtil
         public bool AddWMRK(WatermarkerOptions options)
         {
             string tempFile;
+            Bitmap img = null;
             try
             {
                 // Image.FromFile keeps the file locked until the image is disposed, so img is
-                // disposed before the copy back onto sourceFile.
-                Bitmap img = (Bitmap)Image.FromFile(this.sourceFile);
+                // disposed before the copy back onto sourceFile, or when drawing fails.
+                img = (Bitmap)Image.FromFile(this.sourceFile);
 
                 //创建新底片
                 using (Bitmap newBmp = new Bitmap(img.Width, img.Height, PixelFormat.Format32bppPArgb))
@@ -79,6 +80,7 @@ namespace TORSARA.WatermarkerUtil
                     graph.DrawImage(img, new Rectangle(0, 0, newBmp.Width, newBmp.Height), 0, 0, img.Width, img.Height, GraphicsUnit.Pixel);
 
                     //得到新底片的Graphics来画水印
+                    graph.Dispose();
                     graph = Graphics.FromImage(newBmp);
 
                     //获取画笔
@@ -139,9 +141,16 @@ namespace TORSARA.WatermarkerUtil
 
                     //缩小倍数
                     double rate = quadrant.GetZoom();
-                    graph.DrawImage(finalImg,
-                        new Rectangle(quadrant.GetStartPoint().X, quadrant.GetStartPoint().Y, (int)(1.0d * finalImg.Width * rate), (int)(1.0d * finalImg.Height * rate)),
-                        0, 0, finalImg.Width, finalImg.Height, GraphicsUnit.Pixel, this.GetImageAttributes(options.TextWaterMarker.Opacity));
+                    using (ImageAttributes attributes = this.GetImageAttributes(options.TextWaterMarker.Opacity))
+                        graph.DrawImage(finalImg,
+                            new Rectangle(quadrant.GetStartPoint().X, quadrant.GetStartPoint().Y, (int)(1.0d * finalImg.Width * rate), (int)(1.0d * finalImg.Height * rate)),
+                            0, 0, finalImg.Width, finalImg.Height, GraphicsUnit.Pixel, attributes);
+                    graph.Dispose();
+                    g1.Dispose();
+                    drawFont.Dispose();
+                    drawBrush.Dispose();
+                    text.Dispose();
+                    finalImg.Dispose();
 
                     //保存成新的文件
                     if (this.sourceFile.ToLower().EndsWith("gif"))
@@ -156,7 +165,9 @@ namespace TORSARA.WatermarkerUtil
                     }
                     else
                     {
-                        newBmp.Save(StringManager.TempJpgFile, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        // Every other image keeps the format it was read in: a JPEG stays JPEG and
+                        // a PNG stays PNG.
+                        newBmp.Save(StringManager.TempJpgFile, img.RawFormat);
                         tempFile = StringManager.TempJpgFile;
                     }
                 }
@@ -168,6 +179,7 @@ namespace TORSARA.WatermarkerUtil
             }
             catch (Exception)
             {
+                if (img != null) img.Dispose();
                 return false;
             }
 
@@ -217,7 +229,7 @@ namespace TORSARA.WatermarkerUtil
             g.Clear(Color.Transparent);
 
             //画原图
-            g.DrawImageUnscaled(bmp, 1, 1);
+            g.DrawImageUnscaled(bmp, 0, 0);
             g.Dispose();
 
             GraphicsPath path = new GraphicsPath();

@@ -81,6 +81,8 @@ namespace TORSARA.WatermarkerUtil
 					// fully opaque.
 					Brush brush = new SolidBrush(Color.FromArgb(200, options.TextWaterMarker.Color));
 					g.DrawString(options.TextWaterMarker.Text, f, brush, 0, 0);
+					f.Dispose();
+					brush.Dispose();
 					Bitmap yBmp;
 					// At plus or minus 45 the sign is flipped before rotating; every other angle
 					// is passed through unchanged.
@@ -154,9 +156,7 @@ namespace TORSARA.WatermarkerUtil
 
             Graphics g = Graphics.FromImage(orgBmp);
             g.Clear(Color.Transparent);
-            // Drawn at offset 1,1, so the copy is shifted one pixel and its last row and column
-            // fall outside orgBmp.
-            g.DrawImageUnscaled(bmp, 1, 1);
+            g.DrawImageUnscaled(bmp, 0, 0);
             g.Dispose();
 
             GraphicsPath path = new GraphicsPath();
