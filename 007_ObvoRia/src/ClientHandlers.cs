@@ -17,15 +17,17 @@ namespace ObvoRia {
         public ClientService CService {
             get { return _service; }
             set {
+                // The handlers of the pair before the change are removed first, so a repeated set
+                // wires each event once.
+                SetHandlers(_service, _client, "Event", false);
                 _service = value;
-                // Rewires on each change once both sides are set; earlier handlers are not
-                // removed, so a repeated set adds them again.
                 ResetHandlers();
             }
         }
         public Client CClient {
             get { return _client; }
             set {
+                SetHandlers(_service, _client, "Event", false);
                 _client = value;
                 ResetHandlers();
             }
@@ -102,13 +104,15 @@ namespace ObvoRia {
         public void ResetHandlers() {
             SetHandlers(_service, _client, "Event");
         }
-        public void SetHandlers(ClientService cs, Client c, String en="Event") {
+        public void SetHandlers(ClientService cs, Client c, String en="Event", bool add=true) {
             if (c != null && cs != null) {
                 foreach (EventInfo ei in c.GetType().GetEvents()) {
                     try {
                         // Each event needs a method named en with a matching signature on the
-                        // service; failures are only traced, leaving that event unhandled.
-                        ei.AddEventHandler(c, Delegate.CreateDelegate(ei.EventHandlerType, cs, en));
+                        // service; failures are only traced, leaving that event unhandled. With add
+                        // false the same handlers are removed.
+                        Delegate d = Delegate.CreateDelegate(ei.EventHandlerType, cs, en);
+                        if (add) ei.AddEventHandler(c, d); else ei.RemoveEventHandler(c, d);
                     } catch(Exception e1) {
                         Client.TraceWriteLine(e1.Message);
                     }

@@ -1,4 +1,6 @@
 using System.Configuration;
+using System.IO;
+using System.Threading.Tasks;
 using ObvoRia;
 using ObvoRia.SiteSvc;
 using Xunit;
@@ -56,6 +58,26 @@ namespace ObvoRia.Tests
             Assert.Equal("dev", new SettingsAccess(new TestSettings()).ReadKey("YSIAddress"));
             Assert.Equal("fallback", new SettingsAccess().ReplaceValue("NoSuchKey", "fallback"));
             Assert.Equal("false", SA.ReadKey("UseHTTPS"));
+
+            // Two instances read at once, each from its own source.
+            SettingsAccess resources = new SettingsAccess("ObvoRia.Tests.TestKeys", typeof(ClientTests));
+            SettingsAccess settings = new SettingsAccess(new TestSettings());
+            Task<int> other = Task.Run(() => { int wrong = 0; for (int i = 0; i < 50000; i++) if (resources.ReadKey("YSIAddress") != "test") wrong++; return wrong; });
+            int mine = 0;
+            for (int i = 0; i < 50000; i++) if (settings.ReadKey("YSIAddress") != "dev") mine++;
+            Assert.Equal("0 0", other.Result + " " + mine);
+            Assert.Equal("false", SA.ReadKey("UseHTTPS"));
+        }
+
+        [Fact]
+        public void ConfigFileEntriesAreReadWhateverTheirLayout()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<configuration><appSettings><add key=\"a\" value=\"1\"/><add value=\"2\" key=\"b\"/></appSettings></configuration>");
+            var read = LoadSettings.ReadSettings(file);
+            File.Delete(file);
+            Assert.Equal("1", read["a"]);
+            Assert.Equal("2", read["b"]);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using ObvoRia;
 using RalmeLia.Old;
 using Xunit;
@@ -49,9 +50,12 @@ namespace ObvoRia.Tests
         public void AsyncFormsRaiseTheirEventAndEndReadsTheResult()
         {
             CourierService svc = Service();
+            // Set once more, the service still gets each completion once.
+            ((Courier)svc.ClientObject).Service = svc;
+            int logins = 0;
             List<string> done = new List<string>();
             Wait<string> login = new Wait<string>(), profile = new Wait<string>(), status = new Wait<string>();
-            svc.SetLoginCompleted += id => login.Set(id);
+            svc.SetLoginCompleted += id => { Interlocked.Increment(ref logins); login.Set(id); };
             svc.GetProfileCompleted += id => profile.Set(id);
             svc.GetStatusCompleted += id => status.Set(id);
 
@@ -69,6 +73,14 @@ namespace ObvoRia.Tests
             Assert.Equal("ok", svc.GetStatusEnd(statusId).Data["status"]);
             Assert.Equal("ok", svc.GetStatus("courier.example"));
             Assert.Equal("http://courier.example/courier/", svc.GetBaseURL("courier.example"));
+
+            // With no file the init still completes, with the failure.
+            Wait<string> init = new Wait<string>();
+            svc.InitUploadCompleted += id => init.Set(id);
+            string initId = svc.InitUploadAsync("", svc.CreateIDeliveryOptions());
+            Assert.Equal(initId, init.Get());
+            Assert.Equal(ResultCode.RuntimeException, svc.InitUploadEnd(initId).Code);
+            Assert.Equal(1, logins);
         }
 
         [Fact]

@@ -146,6 +146,7 @@ namespace ObvoRia.Tests
             Assert.Equal(set.ResultValue, read.Expires);
             Assert.Equal("report.bin", sr.Values["name"]);
             Assert.Equal("https://sendhost.example/download/" + id, read.DownloadURL);
+            Assert.Equal("sendhost.example/download/" + id, URIBuilder.SubAddress(read.DownloadURL));
         }
 
         [Fact]
@@ -185,6 +186,24 @@ namespace ObvoRia.Tests
             Assert.Equal(ResultCode.Success, download.Get().Result.Code);
             Assert.Equal(ResultCode.Success, stream.Get().Result.Code);
             Assert.Equal(File.ReadAllBytes(path).Skip(1000), File.ReadAllBytes(target));
+
+            // A download cut off midway leaves the file closed.
+            Assert.Throws<IOException>(() => ObvoRia.Util.Streams.CreateFile(target, new CutOffStream()));
+            using (new FileStream(target, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
+        /// <summary>
+        /// A response stream whose connection drops after the first block.
+        /// </summary>
+        private class CutOffStream : MemoryStream
+        {
+            public CutOffStream() : base(new byte[100000]) { }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                if (Position > 0) throw new IOException("connection lost");
+                return base.Read(buffer, offset, count);
+            }
         }
     }
 }

@@ -126,8 +126,10 @@ namespace ObvoRia.Comm
     {
       try
       {
-        // Cleared on every run so a status left by an earlier call cannot stop ShouldContinue.
+        // Cleared on every run so a status or exception left by an earlier call cannot stop
+        // ShouldContinue. An abort stays: it may have been asked for before this run began.
         _WebExceptionStatus = WebExceptionStatus.Success;
+        _UnhandledException = null;
         TransmitProgress = param.TransmitProgress;
         var wr = CreateRequest(u, param);
         // A zero or negative RequestLength means there is no body, so the request goes straight to
@@ -407,11 +409,12 @@ namespace ObvoRia.Comm
       lock(_ProtectCritical)
       {
         // The request is stored inside the same lock that AbortTransmit uses, so an abort either
-        // sees it or has already set the flag that ShouldContinue checks.
+        // sees it or has already set the flag that ShouldContinue checks. It is stored before the
+        // call, since a callback that completes at once on this thread clears it again.
+        _CancellableRequest = wr;
         wr.BeginGetRequestStream(
           new System.AsyncCallback(EndGetRequest),
           wr);
-        _CancellableRequest = wr;
       }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using ObvoRia.Comm;
 
 namespace ObvoRia.SiteSvc
@@ -65,10 +66,17 @@ namespace ObvoRia.SiteSvc
 			to.ResultFactory = new ResultBuilder(CreateResult);
 			to.ActionFactory = new ActionBuilder(Create);
 
-			// With no file there is nothing to describe, so no request is sent and no completion
-			// event is raised.
+			// With no file there is nothing to describe, so no request is sent; the call completes
+			// with the failure, as below.
 			if( to.FileInfo == null )
+			{
+				InitUploadAction.Complete(cc, new InitUploadEventArgs()
+				{
+					Result = new InitResultException( new FileNotFoundException()),
+					State = to.Task
+				});
 				return;
+			}
 
 			try
 			{

@@ -28,11 +28,11 @@ namespace ObvoRia.SiteSvc
             {
                 return AppSettings;
             }
-            XmlTextReader reader = new XmlTextReader(file);
+            using XmlTextReader reader = new XmlTextReader(file);
             reader.DtdProcessing = DtdProcessing.Ignore;
             String sKey, sValue;
             bool skip_read = false, skip_attribute = true;
-            for (bool endApp = false; reader.Read() && !endApp; endApp = (reader.NodeType == XmlNodeType.Element && reader.Name == ASElem)) ;
+            for (bool endApp = false; !endApp && reader.Read(); endApp = (reader.NodeType == XmlNodeType.Element && reader.Name == ASElem)) ;
             bool exit = false;
             //NodeType == Attribute     Value == <value>
             //NodeType == Element       Name == <name>
@@ -52,7 +52,7 @@ namespace ObvoRia.SiteSvc
                                     sKey = reader.Value;
                                     bool moved = reader.MoveToNextAttribute();
                                     skip_attribute = moved && reader.Name == ValAttr;
-                                    sValue = skip_attribute ? reader.Value : "";
+                                    sValue = reader.GetAttribute(ValAttr) ?? "";
                                     AppSettings.Add(sKey, sValue);
                                     if (!moved)
                                     {
@@ -77,6 +77,8 @@ namespace ObvoRia.SiteSvc
     }
     public class SettingsAccess
     {
+        // One lock for every instance, since each swaps the one shared SA.SAS.
+        private static readonly object SwapLock = new object();
         public SAState SSAS;
         private void Save()
         {
@@ -112,7 +114,7 @@ namespace ObvoRia.SiteSvc
         public String ReadKey(String Key)
         {
             String sRes = "";
-            lock (SA.ReadKey)
+            lock (SwapLock)
             {
                 Set();
                 sRes = SA.ReadKey(Key);
@@ -123,7 +125,7 @@ namespace ObvoRia.SiteSvc
         public String ReplaceValue(String Key, String DefValue)
         {
             String sRes = "";
-            lock (SA.ReadKey)
+            lock (SwapLock)
             {
                 Set();
                 sRes= SA.ReplaceValue(Key, DefValue);
@@ -134,11 +136,17 @@ namespace ObvoRia.SiteSvc
         public Dictionary<string, string> ReadDictionary(String KeyKeys, String KeyValues, string DefValue = "", char DefSep = ',')
         {
             Dictionary<string, string> Dict = null;
-            lock (SA.ReadKey)
+            lock (SwapLock)
             {
                 Set();
-                Dict = SA.ReadDictionary(KeyKeys, KeyValues, DefValue, DefSep);
-                Restore();
+                try
+                {
+                    Dict = SA.ReadDictionary(KeyKeys, KeyValues, DefValue, DefSep);
+                }
+                finally
+                {
+                    Restore();
+                }
             }
             return Dict;
         }
@@ -348,7 +356,7 @@ namespace ObvoRia.SiteSvc
             String Val = DefValue;
             for (int i = 0; i < Keys.Length; i++ )
             {
-                if (Keys[i].ToUpper() == DefKey.ToUpper())
+                if (Keys[i].ToUpper() == DefKey.ToUpper() && i < Values.Length)
                 {
                     Val = Values[i];
                 }
@@ -818,7 +826,7 @@ namespace ObvoRia.SiteSvc
             {
                 ix = ix + start.Length;
                 int iy = ((term == null || term.Length == 0) 
-                            ? FAddr.Length : FAddr.LastIndexOf(term) + term.Length - ix);
+                            ? FAddr.Length - ix : FAddr.LastIndexOf(term) + term.Length - ix);
                 newVal = FAddr.Substring(ix, iy);
             }
             return newVal;

@@ -160,6 +160,11 @@ namespace ObvoRia.SiteSvc {
 
 		internal int Step { get; set; }
 
+		/// <summary>
+		/// The percentage this transfer last reported on a block ack.
+		/// </summary>
+		internal int ReportedPercent { get; set; }
+
 		internal DateTime StartTime { get; set; }
 
 		internal int Seconds 
@@ -303,7 +308,6 @@ namespace ObvoRia.SiteSvc {
 			cc.Event<UploadCompletedArgs>(new UploadCompletedArgs(r, us));
 		}
 
-		static int cpct = 0;
 		public static void PerformUploads(Client cc, IClientTask ct, Object result)
 		{
 			// retrieve state
@@ -326,10 +330,6 @@ namespace ObvoRia.SiteSvc {
 				// RuntimeException.
 				if (state.Step == 0)
 				{
-					// The progress counter is reset on every block, not once per file, and it is a
-					// single static shared by every transfer.
-					cpct = 0;
-
 					// prepare hash of file
 					state.Step += 1;
 					// The LR stream is null when the block length is 0, so this line throws and
@@ -402,10 +402,10 @@ namespace ObvoRia.SiteSvc {
 					if (lastUploadResult.OK)
 					{
 						// just got an ack on last upload
-						cpct = ProgressEvents.TransferFileProgress(
+						state.ReportedPercent = ProgressEvents.TransferFileProgress(
 							cc, actualUserState, 
 							file.NextOffset + file.NextBlockLength,
-							file.FileLength, cpct, 1.0F
+							file.FileLength, state.ReportedPercent, 1.0F
 						);
 
 						// The server's ack carries the next block; a size of 0 or less means the

@@ -34,8 +34,8 @@ namespace ObvoRia.Util {
 		internal static byte[] QJSha512HashBytes(string salt, string value)
 		{
 			SHA256 sha = SHA256.Create();
-			var data = new byte[64];
 			var dataToHashb = UTF8Encoding.UTF8.GetBytes(salt);
+			var data = new byte[dataToHashb.Length];
 
 			sha.TransformBlock(dataToHashb, 0, dataToHashb.Length, data, 0);
 			dataToHashb = UTF8Encoding.UTF8.GetBytes(value);

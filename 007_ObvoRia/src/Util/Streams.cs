@@ -20,7 +20,8 @@ namespace ObvoRia.Util {
         public static bool CreateFile(string fn, Stream ds, IWebCallStatus wcs) {
             bool result = false;
             if (ds != null) {
-                FileStream ts = File.Create(fn);
+                // Closed here, or on leaving the block when the copy throws.
+                using FileStream ts = File.Create(fn);
                 if (ds.CanSeek) {
                     ds.Seek(0, SeekOrigin.Begin);
                 }
@@ -53,7 +54,7 @@ namespace ObvoRia.Util {
                 throw new ArgumentNullException("targetStream");
             }
             int read = 0;
-            int totalRead = 0;
+            long totalRead = 0;
             bool result = false;
             byte[] buffer = null;
 
