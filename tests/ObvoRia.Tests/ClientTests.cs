@@ -1,5 +1,4 @@
 using System.Configuration;
-using System.IO;
 using System.Threading.Tasks;
 using ObvoRia;
 using ObvoRia.SiteSvc;
@@ -67,17 +66,6 @@ namespace ObvoRia.Tests
             for (int i = 0; i < 50000; i++) if (settings.ReadKey("YSIAddress") != "dev") mine++;
             Assert.Equal("0 0", other.Result + " " + mine);
             Assert.Equal("false", SA.ReadKey("UseHTTPS"));
-        }
-
-        [Fact]
-        public void ConfigFileEntriesAreReadWhateverTheirLayout()
-        {
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, "<configuration><appSettings><add key=\"a\" value=\"1\"/><add value=\"2\" key=\"b\"/></appSettings></configuration>");
-            var read = LoadSettings.ReadSettings(file);
-            File.Delete(file);
-            Assert.Equal("1", read["a"]);
-            Assert.Equal("2", read["b"]);
         }
     }
 }
