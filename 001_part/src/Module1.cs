@@ -305,14 +305,14 @@ internal unsafe partial class Module1
 
     internal static void InitializeDefaultAppDomain(b.LanguageSupport* s)
     {
-        AssignMessage((e*)s, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        AssignMessage((MessageHandle*)s, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         gj();
     }
 
     [DebuggerStepThrough]
     internal static void InitializeUnloadHandler(b.LanguageSupport* s)
     {
-        AssignMessage((e*)s, "The C++ module failed to load during registration for the unload events.\n");
+        AssignMessage((MessageHandle*)s, "The C++ module failed to load during registration for the unload events.\n");
         RegisterUnloadHandler(OnDomainUnload);
     }
 
@@ -324,14 +324,14 @@ internal unsafe partial class Module1
     internal static int UninitializeNative(void* cookie)
     {
         // The exit callbacks run before the flags are cleared, and the CRT is torn down only when
-        // df shows this module started it.
+        // nativeStartedByModule shows this module started it.
         _exit_callback();
         cu = false;
-        if (df)
+        if (nativeStartedByModule)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            df = false;
+            nativeStartedByModule = false;
         }
         cw = false;
         return 0;
@@ -343,14 +343,14 @@ internal unsafe partial class Module1
     {
         // The exchange makes sure the unload path runs once even if the unload event fires
         // repeatedly. The module's native teardown runs only when the last domain reference
-        // counted in cx is released.
+        // counted in appDomainCount is released.
         if ((moduleInitialized != 0) && Interlocked.Exchange(ref moduleUninitialized, 1) == 0 )
         {
-            bool flag = Interlocked.Decrement(ref cx) == 0;
+            bool flag = Interlocked.Decrement(ref appDomainCount) == 0;
             _app_exit_callback();
             if (flag)
             {
-                ha();
+                UninitializeDefaultDomain();
             }
         }
     }
@@ -363,11 +363,11 @@ internal unsafe partial class Module1
         {
             // This mirrors OnDomainUnload for a failed load. Any exception raised during cleanup
             // is thrown together with the original failure so that neither is lost.
-            bool flag = Interlocked.Decrement(ref cx) == 0;
+            bool flag = Interlocked.Decrement(ref appDomainCount) == 0;
             RunAppExitCallbacks();
             if (flag)
             {
-                ha();
+                UninitializeDefaultDomain();
             }
         }
         catch (Exception ex)
@@ -390,14 +390,14 @@ internal unsafe partial class Module1
         {
             // The message is assigned before each stage, so ReadMessage below reports the stage
             // that was running when the failure happened.
-            AssignMessage((e*)s, "The C++ module failed to load.\n");
+            AssignMessage((MessageHandle*)s, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref cx);
+                Interlocked.Increment(ref appDomainCount);
                 flag = true;
             }
             gx(s);
@@ -408,7 +408,7 @@ internal unsafe partial class Module1
             {
                 CleanupOnFailure(s, ex);
             }
-            ThrowLoadFailure(ReadMessage((e*)s), ex);
+            ThrowLoadFailure(ReadMessage((MessageHandle*)s), ex);
         }
         catch
         {
@@ -416,23 +416,23 @@ internal unsafe partial class Module1
             {
                 CleanupOnFailure(s, null);
             }
-            ThrowLoadFailure(ReadMessage((e*)s), (Exception)null);
+            ThrowLoadFailure(ReadMessage((MessageHandle*)s), (Exception)null);
         }
     }
 
     internal static b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* s)
     {
-        AllocMessageHandle((e*)s);
+        AllocMessageHandle((MessageHandle*)s);
         return s;
     }
 
     internal static void DestroyLanguageSupport(b.LanguageSupport* s)
     {
-        FreeMessageHandle((e*)s);
+        FreeMessageHandle((MessageHandle*)s);
     }
 
     [DebuggerStepThrough]
-    internal static e* AllocMessageHandle(e* s)
+    internal static MessageHandle* AllocMessageHandle(MessageHandle* s)
     {
         // The GC handle starts with a null target; AssignMessage later replaces the target, and
         // the handle has to be freed exactly once through FreeMessageHandle.
@@ -442,7 +442,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static void FreeMessageHandle(e* s)
+    internal static void FreeMessageHandle(MessageHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         ((GCHandle)handlePtr).Free();
@@ -450,7 +450,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static e* AssignMessage(e* s, string value)
+    internal static MessageHandle* AssignMessage(MessageHandle* s, string value)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         GCHandle handle = (GCHandle)handlePtr;
@@ -458,7 +458,7 @@ internal unsafe partial class Module1
         return s;
     }
 
-    internal static string ReadMessage(e* s)
+    internal static string ReadMessage(MessageHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (string)((GCHandle)handlePtr).Target;
@@ -480,14 +480,14 @@ internal unsafe partial class Module1
     internal static void SetLockObject(object value)
     {
         lockHandle = null;
-        hm(value);
+        AllocLockHandle(value);
     }
 
     [DebuggerStepThrough]
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool LockExists()
     {
-        return (hn() != null) ? true : false;
+        return (GetLockObject() != null) ? true : false;
     }
 
     [DebuggerStepThrough]
@@ -499,7 +499,7 @@ internal unsafe partial class Module1
         {
             object value = new object();
             lockHandle = null;
-            hm(value);
+            AllocLockHandle(value);
             lockRefCount = 0;
         }
         lockRefCount++;
@@ -509,24 +509,24 @@ internal unsafe partial class Module1
     internal static void RemoveLockReference()
     {
         lockRefCount--;
-        // When the last reference is dropped, ho releases the lock object, and the next
-        // AddLockReference creates a new one.
+        // When the last reference is dropped, FreeLockHandle releases the lock object, and the
+        // next AddLockReference creates a new one.
         if (lockRefCount == 0)
         {
-            ho();
+            FreeLockHandle();
         }
     }
 
     [DebuggerStepThrough]
     internal static void EnterLock()
     {
-        Monitor.Enter(hn());
+        Monitor.Enter(GetLockObject());
     }
 
     [DebuggerStepThrough]
     internal static void ExitLock()
     {
-        Monitor.Exit(hn());
+        Monitor.Exit(GetLockObject());
     }
 
     [DebuggerStepThrough]
@@ -538,7 +538,7 @@ internal unsafe partial class Module1
         // result whether the lock was actually entered or exited.
         if (LockExists())
         {
-            Monitor.Enter(hn());
+            Monitor.Enter(GetLockObject());
             result = true;
         }
         return result;
@@ -551,7 +551,7 @@ internal unsafe partial class Module1
         bool result = false;
         if (LockExists())
         {
-            Monitor.Exit(hn());
+            Monitor.Exit(GetLockObject());
             result = true;
         }
         return result;
@@ -571,7 +571,7 @@ internal unsafe partial class Module1
         lockRefCount--;
         if (lockRefCount == 0)
         {
-            ho();
+            FreeLockHandle();
         }
     }
 
@@ -585,9 +585,9 @@ internal unsafe partial class Module1
             // 128 bytes hold 32 entries of 4 bytes each, which matches the stated size of 32. The
             // list pointers are stored encoded and start empty, with begin equal to end.
             IntPtr intPtr = Marshal.AllocHGlobal(128);
-            dk = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-            dl = dk;
-            dj = 32u;
+            __onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32u;
             result = 1;
         }
         return result;
@@ -973,7 +973,7 @@ internal unsafe partial class Module1
     {
         try
         {
-            string shortDesc = GetPickerTarget((ar*)((nint)s + 4140)).ShortDesc;
+            string shortDesc = GetPickerTarget((PickerHandle*)((nint)s + 4140)).ShortDesc;
             // A null buffer with a zero count is the size query: the needed length plus one for
             // the terminator is returned through the count and the function returns 0.
             if ((null == short_desc) && *short_desc_len == 0 )
@@ -983,13 +983,13 @@ internal unsafe partial class Module1
             }
             // Otherwise the text is copied into the caller's buffer with the caller's count as its
             // capacity, and the string length without the terminator is returned. Any exception is
-            // recorded through lx and the caller sees -1.
-            ks(short_desc, (uint)(*short_desc_len), shortDesc, uint.MaxValue);
+            // recorded through RecordError and the caller sees -1.
+            CopyStringToBuffer(short_desc, (uint)(*short_desc_len), shortDesc, uint.MaxValue);
             return shortDesc.Length;
         }
         catch (Exception ex)
         {
-            lx(s, ex);
+            RecordError(s, ex);
         }
         return -1;
     }
@@ -998,7 +998,7 @@ internal unsafe partial class Module1
     {
         try
         {
-            string longDesc = GetPickerTarget((ar*)((nint)s + 4140)).LongDesc;
+            string longDesc = GetPickerTarget((PickerHandle*)((nint)s + 4140)).LongDesc;
             if ((null == long_desc) && *long_desc_len == 0 )
             {
                 *long_desc_len = longDesc.Length + 1;
@@ -1006,12 +1006,12 @@ internal unsafe partial class Module1
             }
             // Same size-query and copy protocol as the short description: 0 after a size query,
             // the length after a copy, -1 after an exception.
-            ks(long_desc, (uint)(*long_desc_len), longDesc, uint.MaxValue);
+            CopyStringToBuffer(long_desc, (uint)(*long_desc_len), longDesc, uint.MaxValue);
             return longDesc.Length;
         }
         catch (Exception ex)
         {
-            lx(s, ex);
+            RecordError(s, ex);
         }
         return -1;
     }
@@ -1029,7 +1029,7 @@ internal unsafe partial class Module1
             {
                 // A failed allocation yields a null list, which is returned as null rather than
                 // raised.
-                list = ((ptr != null) ? mx(ptr, s) : null);
+                list = ((ptr != null) ? ConstructDownloadList(ptr, s) : null);
                 flag = true;
                 return (WzWXF.WXFDownloadList*)list;
             }
@@ -1043,7 +1043,7 @@ internal unsafe partial class Module1
         }
         catch (Exception ex)
         {
-            lx(s, ex);
+            RecordError(s, ex);
         }
         return null;
     }
@@ -1052,7 +1052,7 @@ internal unsafe partial class Module1
     {
         // The managed list handle is stored at offset 4 of each native list object, after the
         // vtable pointer.
-        at* holder = (at*)((nint)s + 4);
+        DownloadListHandle* holder = (DownloadListHandle*)((nint)s + 4);
         nint handlePtr = new IntPtr(*(void**)holder);
         ((GCHandle)handlePtr).Free();
         *(void**)holder = null;
@@ -1068,7 +1068,7 @@ internal unsafe partial class Module1
 
     internal static void DestroyDownloadListObject(WzWXF.CloudDownloadList* s)
     {
-        at* holder = (at*)((nint)s + 4);
+        DownloadListHandle* holder = (DownloadListHandle*)((nint)s + 4);
         nint handlePtr = new IntPtr(*(void**)holder);
         ((GCHandle)handlePtr).Free();
         *(void**)holder = null;
@@ -1083,7 +1083,7 @@ internal unsafe partial class Module1
             bool flag = false;
             try
             {
-                list = ((ptr != null) ? nf(ptr, s) : null);
+                list = ((ptr != null) ? ConstructUploadList(ptr, s) : null);
                 flag = true;
                 return (WzWXF.WXFUploadList*)list;
             }
@@ -1097,14 +1097,14 @@ internal unsafe partial class Module1
         }
         catch (Exception ex)
         {
-            lx(s, ex);
+            RecordError(s, ex);
         }
         return null;
     }
 
     internal static void* DeleteUploadListObject(WzWXF.CloudUploadList* s, uint flags)
     {
-        au* holder = (au*)((nint)s + 4);
+        UploadListHandle* holder = (UploadListHandle*)((nint)s + 4);
         nint handlePtr = new IntPtr(*(void**)holder);
         ((GCHandle)handlePtr).Free();
         *(void**)holder = null;
@@ -1117,7 +1117,7 @@ internal unsafe partial class Module1
 
     internal static void DestroyUploadListObject(WzWXF.CloudUploadList* s)
     {
-        au* holder = (au*)((nint)s + 4);
+        UploadListHandle* holder = (UploadListHandle*)((nint)s + 4);
         nint handlePtr = new IntPtr(*(void**)holder);
         ((GCHandle)handlePtr).Free();
         *(void**)holder = null;
@@ -1132,7 +1132,7 @@ internal unsafe partial class Module1
             bool flag = false;
             try
             {
-                list = ((ptr != null) ? nj(ptr, s) : null);
+                list = ((ptr != null) ? ConstructSharedList(ptr, s) : null);
                 flag = true;
                 return (WzWXF.WXFSharedList*)list;
             }
@@ -1146,14 +1146,14 @@ internal unsafe partial class Module1
         }
         catch (Exception ex)
         {
-            lx(s, ex);
+            RecordError(s, ex);
         }
         return null;
     }
 
     internal static void* DeleteSharedListObject(WzWXF.CloudSharedList* s, uint flags)
     {
-        av* holder = (av*)((nint)s + 4);
+        SharedListHandle* holder = (SharedListHandle*)((nint)s + 4);
         nint handlePtr = new IntPtr(*(void**)holder);
         ((GCHandle)handlePtr).Free();
         *(void**)holder = null;
@@ -1166,7 +1166,7 @@ internal unsafe partial class Module1
 
     internal static void DestroySharedListObject(WzWXF.CloudSharedList* s)
     {
-        av* holder = (av*)((nint)s + 4);
+        SharedListHandle* holder = (SharedListHandle*)((nint)s + 4);
         nint handlePtr = new IntPtr(*(void**)holder);
         ((GCHandle)handlePtr).Free();
         *(void**)holder = null;
@@ -1180,11 +1180,11 @@ internal unsafe partial class Module1
             // A null name pointer is passed on as a null string rather than an empty one, so the
             // picker receives no account name in that case.
             string nameText = ((null == name) ? null : new string(name));
-            return GetPicker((ar*)((nint)s + 4140)).IsAuthorized(nameText) ? true : false;
+            return GetPicker((PickerHandle*)((nint)s + 4140)).IsAuthorized(nameText) ? true : false;
         }
         catch (Exception ex)
         {
-            lx(s, ex);
+            RecordError(s, ex);
         }
         return false;
     }
@@ -1195,14 +1195,14 @@ internal unsafe partial class Module1
         try
         {
             string nameText = ((null == name) ? null : new string(name));
-            GetPicker((ar*)((nint)s + 4140)).Logout(nameText);
+            GetPicker((PickerHandle*)((nint)s + 4140)).Logout(nameText);
             // Success only means Logout returned without throwing; any exception is recorded
-            // through lx and reported as false.
+            // through RecordError and reported as false.
             return true;
         }
         catch (Exception ex)
         {
-            lx(s, ex);
+            RecordError(s, ex);
         }
         return false;
     }
@@ -1215,12 +1215,12 @@ internal unsafe partial class Module1
             // The callback holder sits at offset 4136 and the picker handle at 4140; both are GC
             // handles stored in the native object, so the managed objects live only as long as
             // those handles are allocated.
-            GetCallback((aq*)((nint)s + 4136)).Register((WzWXF.WzWxfCloudCallback*)callback);
+            GetCallback((CallbackHandle*)((nint)s + 4136)).Register((WzWXF.WzWxfCloudCallback*)callback);
             return true;
         }
         catch (Exception ex)
         {
-            lx(s, ex);
+            RecordError(s, ex);
         }
         return false;
     }
@@ -1231,14 +1231,14 @@ internal unsafe partial class Module1
         CloudStoragePicker.Picker target = (CloudStoragePicker.Picker)((GCHandle)handlePtr).Target;
         // The provider id stored at offset 4120 is passed along with the picker's profile so the
         // item is filled for the right service.
-        mn((WzWXF.WzSvcProviderIDs)(*(int*)((nint)s + 4120)), target.Profile, entry, item);
+        FillCloudItemForProvider((WzWXF.WzSvcProviderIDs)(*(int*)((nint)s + 4120)), target.Profile, entry, item);
     }
 
     internal static void FillSharedUri(WzWXF.CloudProvider* s, CloudStoragePicker.SharedEntry entry, WzWXF.WzSharedURI* item)
     {
         nint handlePtr = new IntPtr(*(void**)((nint)s + 4140));
         CloudStoragePicker.Picker target = (CloudStoragePicker.Picker)((GCHandle)handlePtr).Target;
-        mo((WzWXF.WzSvcProviderIDs)(*(int*)((nint)s + 4120)), target.Profile, entry, item);
+        FillSharedUriForProvider((WzWXF.WzSvcProviderIDs)(*(int*)((nint)s + 4120)), target.Profile, entry, item);
     }
 
     internal static RegistryKey OpenSettingsKey(WzWXF.CloudProvider* s)
@@ -1316,7 +1316,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static aq* AllocCallbackHandle(aq* s)
+    internal static CallbackHandle* AllocCallbackHandle(CallbackHandle* s)
     {
         nint value = (nint)GCHandle.Alloc(null);
         *(void**)s = value.ToPointer();
@@ -1324,7 +1324,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static void FreeCallbackHandle(aq* s)
+    internal static void FreeCallbackHandle(CallbackHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         ((GCHandle)handlePtr).Free();
@@ -1332,7 +1332,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static aq* SetCallback(aq* s, WzWXF.CloudCallback value)
+    internal static CallbackHandle* SetCallback(CallbackHandle* s, WzWXF.CloudCallback value)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1340,14 +1340,14 @@ internal unsafe partial class Module1
         return s;
     }
 
-    internal static WzWXF.CloudCallback GetCallback(aq* s)
+    internal static WzWXF.CloudCallback GetCallback(CallbackHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (WzWXF.CloudCallback)((GCHandle)handlePtr).Target;
     }
 
     [DebuggerStepThrough]
-    internal static ar* AllocPickerHandle(ar* s)
+    internal static PickerHandle* AllocPickerHandle(PickerHandle* s)
     {
         nint value = (nint)GCHandle.Alloc(null);
         *(void**)s = value.ToPointer();
@@ -1355,7 +1355,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static void FreePickerHandle(ar* s)
+    internal static void FreePickerHandle(PickerHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         ((GCHandle)handlePtr).Free();
@@ -1363,7 +1363,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static ar* SetPicker(ar* s, CloudStoragePicker.Picker value)
+    internal static PickerHandle* SetPicker(PickerHandle* s, CloudStoragePicker.Picker value)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1371,20 +1371,20 @@ internal unsafe partial class Module1
         return s;
     }
 
-    internal static CloudStoragePicker.Picker GetPicker(ar* s)
+    internal static CloudStoragePicker.Picker GetPicker(PickerHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (CloudStoragePicker.Picker)((GCHandle)handlePtr).Target;
     }
 
-    internal static CloudStoragePicker.Picker GetPickerTarget(ar* s)
+    internal static CloudStoragePicker.Picker GetPickerTarget(PickerHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (CloudStoragePicker.Picker)((GCHandle)handlePtr).Target;
     }
 
     [DebuggerStepThrough]
-    internal static void FreeDownloadListHandle(at* s)
+    internal static void FreeDownloadListHandle(DownloadListHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         ((GCHandle)handlePtr).Free();
@@ -1392,7 +1392,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static void FreeUploadListHandle(au* s)
+    internal static void FreeUploadListHandle(UploadListHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         ((GCHandle)handlePtr).Free();
@@ -1400,7 +1400,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static void FreeSharedListHandle(av* s)
+    internal static void FreeSharedListHandle(SharedListHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         ((GCHandle)handlePtr).Free();
@@ -1449,16 +1449,16 @@ internal unsafe partial class Module1
             // Both timestamps are rebuilt from SYSTEMTIME-shaped fields that skip the day-of-week
             // word, so year, month, day, hour, minute and second are read and the milliseconds are
             // ignored. An out-of-range field makes DateTime throw, and the item is then rejected
-            // with false after lx records the error.
+            // with false after RecordError records the error.
             DateTime firstTime = new DateTime(*(ushort*)((nint)item + 3446), *(ushort*)((nint)item + 3448), *(ushort*)((nint)item + 3452), *(ushort*)((nint)item + 3454), *(ushort*)((nint)item + 3456), *(ushort*)((nint)item + 3458));
             DateTime secondTime = new DateTime(*(ushort*)((nint)item + 3462), *(ushort*)((nint)item + 3464), *(ushort*)((nint)item + 3468), *(ushort*)((nint)item + 3470), *(ushort*)((nint)item + 3472), *(ushort*)((nint)item + 3474));
-            return AccessDownloadList((at*)((nint)s + 4)).Add(new string((char*)((nint)item + 108)), new string((char*)((nint)item + 622)), new string((char*)((nint)item + 1828)), *(byte*)((nint)item + 3444) != 0 , *(byte*)((nint)item + 3445) != 0 , firstTime, secondTime, *(int*)((nint)item + 3480)) ? true : false;
+            return AccessDownloadList((DownloadListHandle*)((nint)s + 4)).Add(new string((char*)((nint)item + 108)), new string((char*)((nint)item + 622)), new string((char*)((nint)item + 1828)), *(byte*)((nint)item + 3444) != 0 , *(byte*)((nint)item + 3445) != 0 , firstTime, secondTime, *(int*)((nint)item + 3480)) ? true : false;
         }
         catch (Exception ex)
         {
             // The owning provider pointer sits at offset 8 of each list object, so errors raised
             // while editing a list are recorded on the provider that created it.
-            lx(*(WzWXF.CloudProvider**)((nint)s + 8), ex);
+            RecordError(*(WzWXF.CloudProvider**)((nint)s + 8), ex);
         }
         return false;
     }
@@ -1468,11 +1468,11 @@ internal unsafe partial class Module1
     {
         try
         {
-            return AccessDownloadList((at*)((nint)s + 4)).Delete(idx) ? true : false;
+            return AccessDownloadList((DownloadListHandle*)((nint)s + 4)).Delete(idx) ? true : false;
         }
         catch (Exception ex)
         {
-            lx(*(WzWXF.CloudProvider**)((nint)s + 8), ex);
+            RecordError(*(WzWXF.CloudProvider**)((nint)s + 8), ex);
         }
         return false;
     }
@@ -1497,12 +1497,12 @@ internal unsafe partial class Module1
         {
             // Every argument is converted with new string, which requires all five pointers to be
             // non-null.
-            AccessUploadList((au*)((nint)s + 4)).Add(new string(srcfilename), new string(dstfilename), new string(item_id), new string(folder_id), new string(path));
+            AccessUploadList((UploadListHandle*)((nint)s + 4)).Add(new string(srcfilename), new string(dstfilename), new string(item_id), new string(folder_id), new string(path));
             return true;
         }
         catch (Exception ex)
         {
-            lx(*(WzWXF.CloudProvider**)((nint)s + 8), ex);
+            RecordError(*(WzWXF.CloudProvider**)((nint)s + 8), ex);
         }
         return false;
     }
@@ -1520,7 +1520,7 @@ internal unsafe partial class Module1
         handle.Target = list;
     }
 
-    internal static at* AllocDownloadListHandle(at* s, CloudStoragePicker.DownloadList t)
+    internal static DownloadListHandle* AllocDownloadListHandle(DownloadListHandle* s, CloudStoragePicker.DownloadList t)
     {
         IntPtr value = (nint)GCHandle.Alloc(t);
         *(void**)s = value.ToPointer();
@@ -1528,7 +1528,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static at* SetDownloadListTarget(at* s, CloudStoragePicker.DownloadList value)
+    internal static DownloadListHandle* SetDownloadListTarget(DownloadListHandle* s, CloudStoragePicker.DownloadList value)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1536,38 +1536,38 @@ internal unsafe partial class Module1
         return s;
     }
 
-    internal static CloudStoragePicker.DownloadList ReadDownloadList(at* s)
+    internal static CloudStoragePicker.DownloadList ReadDownloadList(DownloadListHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (CloudStoragePicker.DownloadList)((GCHandle)handlePtr).Target;
     }
 
-    internal static CloudStoragePicker.DownloadList AccessDownloadList(at* s)
+    internal static CloudStoragePicker.DownloadList AccessDownloadList(DownloadListHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (CloudStoragePicker.DownloadList)((GCHandle)handlePtr).Target;
     }
 
-    internal static au* AllocUploadListHandle(au* s, CloudStoragePicker.UploadList t)
+    internal static UploadListHandle* AllocUploadListHandle(UploadListHandle* s, CloudStoragePicker.UploadList t)
     {
         IntPtr value = (nint)GCHandle.Alloc(t);
         *(void**)s = value.ToPointer();
         return s;
     }
 
-    internal static CloudStoragePicker.UploadList ReadUploadList(au* s)
+    internal static CloudStoragePicker.UploadList ReadUploadList(UploadListHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (CloudStoragePicker.UploadList)((GCHandle)handlePtr).Target;
     }
 
-    internal static CloudStoragePicker.UploadList AccessUploadList(au* s)
+    internal static CloudStoragePicker.UploadList AccessUploadList(UploadListHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (CloudStoragePicker.UploadList)((GCHandle)handlePtr).Target;
     }
 
-    internal static av* AllocSharedListHandle(av* s, CloudStoragePicker.SharedList t)
+    internal static SharedListHandle* AllocSharedListHandle(SharedListHandle* s, CloudStoragePicker.SharedList t)
     {
         IntPtr value = (nint)GCHandle.Alloc(t);
         *(void**)s = value.ToPointer();
@@ -1575,7 +1575,7 @@ internal unsafe partial class Module1
     }
 
     [DebuggerStepThrough]
-    internal static av* SetSharedListTarget(av* s, CloudStoragePicker.SharedList value)
+    internal static SharedListHandle* SetSharedListTarget(SharedListHandle* s, CloudStoragePicker.SharedList value)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         GCHandle handle = (GCHandle)handlePtr;
@@ -1583,13 +1583,13 @@ internal unsafe partial class Module1
         return s;
     }
 
-    internal static CloudStoragePicker.SharedList ReadSharedList(av* s)
+    internal static CloudStoragePicker.SharedList ReadSharedList(SharedListHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (CloudStoragePicker.SharedList)((GCHandle)handlePtr).Target;
     }
 
-    internal static CloudStoragePicker.SharedList AccessSharedList(av* s)
+    internal static CloudStoragePicker.SharedList AccessSharedList(SharedListHandle* s)
     {
         nint handlePtr = new IntPtr(*(void**)s);
         return (CloudStoragePicker.SharedList)((GCHandle)handlePtr).Target;
