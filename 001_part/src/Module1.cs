@@ -219,7 +219,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsInDllMain()
     {
-        return (__native_dllmain_reason != uint.MaxValue) ? true : false;
+        return __native_dllmain_reason != uint.MaxValue;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -237,7 +237,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsInVcclrit()
     {
-        return (__native_vcclrit_reason != uint.MaxValue) ? true : false;
+        return __native_vcclrit_reason != uint.MaxValue;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -245,12 +245,12 @@ internal unsafe partial class Module1
     {
         // Managed code is allowed outside DllMain, during vcclrit setup, or for any DllMain reason
         // other than process attach (1) or detach (0).
-        return (__native_dllmain_reason == uint.MaxValue || __native_vcclrit_reason != uint.MaxValue || (!(__native_dllmain_reason == 1) && !(__native_dllmain_reason == 0))) ? true : false;
+        return __native_dllmain_reason == uint.MaxValue || __native_vcclrit_reason != uint.MaxValue || (!(__native_dllmain_reason == 1) && !(__native_dllmain_reason == 0));
     }
 
     internal static int DoNothing(void* cookie)
     {
-        GC.KeepAlive((object)int.MaxValue);
+        GC.KeepAlive(int.MaxValue);
         return 0;
     }
 
@@ -259,7 +259,7 @@ internal unsafe partial class Module1
     {
         // Native setup is needed on first load, or when the startup state is still uninitialized
         // and the gg condition holds.
-        return (gf() && !cu || (gg() && !cw && __native_startup_state == __enative_startup_state.__uninitialized)) ? true : false;
+        return gf() && !cu || (gg() && !cw && __native_startup_state == __enative_startup_state.__uninitialized);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -324,7 +324,7 @@ internal unsafe partial class Module1
     internal static int UninitializeNative(void* cookie)
     {
         // The exit callbacks run before the flags are cleared, and the CRT is torn down only when
-        // nativeStartedByModule shows this module started it.
+        // this module started it.
         _exit_callback();
         cu = false;
         if (nativeStartedByModule)
@@ -346,9 +346,9 @@ internal unsafe partial class Module1
         // counted in appDomainCount is released.
         if ((moduleInitialized != 0) && Interlocked.Exchange(ref moduleUninitialized, 1) == 0 )
         {
-            bool flag = Interlocked.Decrement(ref appDomainCount) == 0;
+            bool lastDomain = Interlocked.Decrement(ref appDomainCount) == 0;
             _app_exit_callback();
-            if (flag)
+            if (lastDomain)
             {
                 UninitializeDefaultDomain();
             }
@@ -363,9 +363,9 @@ internal unsafe partial class Module1
         {
             // This mirrors OnDomainUnload for a failed load. Any exception raised during cleanup
             // is thrown together with the original failure so that neither is lost.
-            bool flag = Interlocked.Decrement(ref appDomainCount) == 0;
+            bool lastDomain = Interlocked.Decrement(ref appDomainCount) == 0;
             RunAppExitCallbacks();
-            if (flag)
+            if (lastDomain)
             {
                 UninitializeDefaultDomain();
             }
@@ -384,7 +384,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static void InitializeModule(b.LanguageSupport* s)
     {
-        bool flag = false;
+        bool domainCounted = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
@@ -398,13 +398,13 @@ internal unsafe partial class Module1
             finally
             {
                 Interlocked.Increment(ref appDomainCount);
-                flag = true;
+                domainCounted = true;
             }
             gx(s);
         }
         catch (Exception ex)
         {
-            if (flag)
+            if (domainCounted)
             {
                 CleanupOnFailure(s, ex);
             }
@@ -412,7 +412,7 @@ internal unsafe partial class Module1
         }
         catch
         {
-            if (flag)
+            if (domainCounted)
             {
                 CleanupOnFailure(s, null);
             }
@@ -487,7 +487,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool LockExists()
     {
-        return (GetLockObject() != null) ? true : false;
+        return GetLockObject() != null;
     }
 
     [DebuggerStepThrough]
@@ -578,9 +578,8 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static int _initatexit_m()
     {
-        bool flag = true;
         int result = 0;
-        if (AcquireLockReference() == flag)
+        if (AcquireLockReference())
         {
             // 128 bytes hold 32 entries of 4 bytes each, which matches the stated size of 32. The
             // list pointers are stored encoded and start empty, with begin equal to end.
@@ -596,8 +595,7 @@ internal unsafe partial class Module1
     [DebuggerStepThrough]
     internal static int _initatexit_app_domain()
     {
-        bool flag = AcquireLockReference();
-        if (flag == true)
+        if (AcquireLockReference())
         {
             IntPtr intPtr = Marshal.AllocHGlobal(128);
             __onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
@@ -1024,18 +1022,18 @@ internal unsafe partial class Module1
             // finally block frees the allocation so no partially built object leaks.
             WzWXF.CloudDownloadList* ptr = (WzWXF.CloudDownloadList*)@new(12u);
             WzWXF.CloudDownloadList* list;
-            bool flag = false;
+            bool constructed = false;
             try
             {
                 // A failed allocation yields a null list, which is returned as null rather than
                 // raised.
                 list = ((ptr != null) ? ConstructDownloadList(ptr, s) : null);
-                flag = true;
+                constructed = true;
                 return (WzWXF.WXFDownloadList*)list;
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
                     delete(ptr);
                 }
@@ -1080,16 +1078,16 @@ internal unsafe partial class Module1
         {
             WzWXF.CloudUploadList* ptr = (WzWXF.CloudUploadList*)@new(12u);
             WzWXF.CloudUploadList* list;
-            bool flag = false;
+            bool constructed = false;
             try
             {
                 list = ((ptr != null) ? ConstructUploadList(ptr, s) : null);
-                flag = true;
+                constructed = true;
                 return (WzWXF.WXFUploadList*)list;
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
                     delete(ptr);
                 }
@@ -1129,16 +1127,16 @@ internal unsafe partial class Module1
         {
             WzWXF.CloudSharedList* ptr = (WzWXF.CloudSharedList*)@new(12u);
             WzWXF.CloudSharedList* list;
-            bool flag = false;
+            bool constructed = false;
             try
             {
                 list = ((ptr != null) ? ConstructSharedList(ptr, s) : null);
-                flag = true;
+                constructed = true;
                 return (WzWXF.WXFSharedList*)list;
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
                     delete(ptr);
                 }
@@ -1180,7 +1178,7 @@ internal unsafe partial class Module1
             // A null name pointer is passed on as a null string rather than an empty one, so the
             // picker receives no account name in that case.
             string nameText = ((null == name) ? null : new string(name));
-            return GetPicker((PickerHandle*)((nint)s + 4140)).IsAuthorized(nameText) ? true : false;
+            return GetPicker((PickerHandle*)((nint)s + 4140)).IsAuthorized(nameText);
         }
         catch (Exception ex)
         {
@@ -1452,7 +1450,7 @@ internal unsafe partial class Module1
             // with false after RecordError records the error.
             DateTime firstTime = new DateTime(*(ushort*)((nint)item + 3446), *(ushort*)((nint)item + 3448), *(ushort*)((nint)item + 3452), *(ushort*)((nint)item + 3454), *(ushort*)((nint)item + 3456), *(ushort*)((nint)item + 3458));
             DateTime secondTime = new DateTime(*(ushort*)((nint)item + 3462), *(ushort*)((nint)item + 3464), *(ushort*)((nint)item + 3468), *(ushort*)((nint)item + 3470), *(ushort*)((nint)item + 3472), *(ushort*)((nint)item + 3474));
-            return AccessDownloadList((DownloadListHandle*)((nint)s + 4)).Add(new string((char*)((nint)item + 108)), new string((char*)((nint)item + 622)), new string((char*)((nint)item + 1828)), *(byte*)((nint)item + 3444) != 0 , *(byte*)((nint)item + 3445) != 0 , firstTime, secondTime, *(int*)((nint)item + 3480)) ? true : false;
+            return AccessDownloadList((DownloadListHandle*)((nint)s + 4)).Add(new string((char*)((nint)item + 108)), new string((char*)((nint)item + 622)), new string((char*)((nint)item + 1828)), *(byte*)((nint)item + 3444) != 0 , *(byte*)((nint)item + 3445) != 0 , firstTime, secondTime, *(int*)((nint)item + 3480));
         }
         catch (Exception ex)
         {
@@ -1468,7 +1466,7 @@ internal unsafe partial class Module1
     {
         try
         {
-            return AccessDownloadList((DownloadListHandle*)((nint)s + 4)).Delete(idx) ? true : false;
+            return AccessDownloadList((DownloadListHandle*)((nint)s + 4)).Delete(idx);
         }
         catch (Exception ex)
         {
