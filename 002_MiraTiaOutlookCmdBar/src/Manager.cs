@@ -167,17 +167,17 @@ namespace MiraTia.Outlook.CmdBar
 	internal class STAButtonClickEventCall
 	{
 		private readonly System.Threading.SynchronizationContext syncContext;
-		private ButtonClickEvent d;
+		private ButtonClickEvent clickHandlers;
 
 		/// <summary>
 		/// Compare-and-swap keeps add and remove atomic without a lock: the loop retries until no
-		/// other thread changed d in between.
+		/// other thread changed clickHandlers in between.
 		/// </summary>
 		private event ButtonClickEvent click
 		{
 			add
 			{
-				ButtonClickEvent ov, v = this.d;
+				ButtonClickEvent ov, v = this.clickHandlers;
 				do
 				{
 					ov = v;
@@ -185,14 +185,14 @@ namespace MiraTia.Outlook.CmdBar
 					// it is possible that the event is reset to null in the first place.
 					// The interlocked logic supports this.
 					ButtonClickEvent clickCombined = (ButtonClickEvent)Delegate.Combine(ov, value);
-					v = System.Threading.Interlocked.CompareExchange(ref d, clickCombined, ov);
+					v = System.Threading.Interlocked.CompareExchange(ref clickHandlers, clickCombined, ov);
 				}
 				while (v != ov);
 			}
 
 			remove
 			{
-				ButtonClickEvent ov, v = this.d;
+				ButtonClickEvent ov, v = this.clickHandlers;
 				do
 				{
 					ov = v;
@@ -200,7 +200,7 @@ namespace MiraTia.Outlook.CmdBar
 					// it is possible that the event is reset to null in the first place.
 					// The interlocked logic supports this.
 					ButtonClickEvent clickRemoved = (ButtonClickEvent)Delegate.Remove(ov, value);
-					v = System.Threading.Interlocked.CompareExchange(ref d, clickRemoved, ov);
+					v = System.Threading.Interlocked.CompareExchange(ref clickHandlers, clickRemoved, ov);
 				}
 				while (v != ov);
 			}
@@ -223,9 +223,9 @@ namespace MiraTia.Outlook.CmdBar
 		{
 			// The field is read twice; a concurrent removal between the check and the call would
 			// leave a null.
-			if (this.d != null)
+			if (this.clickHandlers != null)
 			{
-				this.d();
+				this.clickHandlers();
 			}
 		}
 	}

@@ -39,7 +39,7 @@ namespace MiraTia.Outlook.CmdBar {
 		/// Adds the button to the parent's controls with the owner's settings and picture, and
 		/// routes its clicks to the owner.
 		/// </summary>
-		void CreateCommandBarBuutton(Outlook.Inspector inspector, Office.CommandBarControls parent) {
+		void CreateCommandBarButton(Outlook.Inspector inspector, Office.CommandBarControls parent) {
 			button = (Office.CommandBarButton) parent.Add(Office.MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
 			button.Caption = owner.caption;
 			button.Tag = tag = owner.tag + ++counter;
@@ -66,7 +66,7 @@ namespace MiraTia.Outlook.CmdBar {
 		/// inspector.
 		/// </summary>
 		void IOLObject.NewInspector(Outlook.Inspector inspector, Office.CommandBarControls parent) {
-			CreateCommandBarBuutton(inspector, parent);
+			CreateCommandBarButton(inspector, parent);
 		}
 
 		void IOLObject.Activate(Outlook.Inspector inspector) {

@@ -160,8 +160,8 @@ namespace MiraTia.Outlook.CmdBar {
 			((IOLObject)impl).Deactivate(inspector);
 		}
 
-		void IOLObject.Close(Outlook.Inspector olObj) {
-			((IOLObject)impl).Close(olObj);
+		void IOLObject.Close(Outlook.Inspector inspector) {
+			((IOLObject)impl).Close(inspector);
 		}
 		#endregion
 

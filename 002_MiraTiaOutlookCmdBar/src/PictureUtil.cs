@@ -20,7 +20,7 @@ namespace MiraTia.Outlook.CmdBar
 		/// </summary>
 		private static IDataObject clipboardData;
 		/// <summary>
-		/// Clipboard format names learned by DetectClipbordFormatName; both stay null until a paste
+		/// Clipboard format names learned by DetectClipboardFormatName; both stay null until a paste
 		/// yields exactly two custom formats of different sizes.
 		/// </summary>
 		private static string faceFormat;
@@ -95,20 +95,20 @@ namespace MiraTia.Outlook.CmdBar
 
 		public static bool CanPasteMaskImage()
 		{
-			// Custom face and mask formats can only be used after DetectClipbordFormatName has
+			// Custom face and mask formats can only be used after DetectClipboardFormatName has
 			// learned both names.
 			return faceFormat != null;
 		}
 
 		// This must be called right after clipboard paste with mask image, otherwise the clipboard will be broken.
-		public static void DetectClipbordFormatName()
+		public static void DetectClipboardFormatName()
 		{
 			// Reads whatever a paste left on the clipboard and looks for the two private image
 			// formats carried beside the standard bitmap formats.
 			IDataObject data = Clipboard.GetDataObject();
 
 			List<string> strFormats = new List<string>();
-			List<long> strSizes = new List<long>();
+			List<long> formatSizes = new List<long>();
 			
 			foreach (string strFormat in data.GetFormats(false))
 			{
@@ -121,18 +121,18 @@ namespace MiraTia.Outlook.CmdBar
 					if (ms != null)
 					{
 						strFormats.Add(strFormat);
-						strSizes.Add(ms.Length);
+						formatSizes.Add(ms.Length);
 					}
 				}
 			}
 
 			// Detection needs exactly two formats of different sizes; otherwise the earlier names,
 			// possibly null, are kept.
-			if (strFormats.Count == 2 && strSizes[0] != strSizes[1])
+			if (strFormats.Count == 2 && formatSizes[0] != formatSizes[1])
 			{
 				// The larger stream is taken as the face: a 32-bit face is bigger than a 1-bit
 				// mask of the same size.
-				if (strSizes[0] > strSizes[1])
+				if (formatSizes[0] > formatSizes[1])
 				{
 					faceFormat = strFormats[0];
 					maskFormat = strFormats[1];
@@ -219,7 +219,7 @@ namespace MiraTia.Outlook.CmdBar
                 button.PasteFace();
                 if (!formatsKnown)
                 {
-                    DetectClipbordFormatName();
+                    DetectClipboardFormatName();
                 }
             }
             finally
