@@ -35,10 +35,10 @@ namespace MiraTia.Outlook.CmdBar {
 				int findId, idxDelta;
 
 				if (owner.position > OLMenuItemPosition.None) {
-					findId = (int) owner.position;
+					findId = owner.position;
 					idxDelta = 1;
 				} else {
-					findId = -(int) owner.position;
+					findId = -owner.position;
 					idxDelta = 0;
 				}
 

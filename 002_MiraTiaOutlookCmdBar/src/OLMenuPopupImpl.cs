@@ -37,10 +37,10 @@ namespace MiraTia.Outlook.CmdBar {
 					if (owner.position > OLMenuItemPosition.None) {
 						// E.g. position 30 finds id 30 at index 4 and inserts at 5; position -30
 						// inserts at 4, pushing that control down.
-						findId = (int) owner.position;
+						findId = owner.position;
 						idxDelta = 1;
 					} else {
-						findId = -(int) owner.position;
+						findId = -owner.position;
 						idxDelta = 0;
 					}
 
