@@ -32,8 +32,8 @@ namespace TORSARA.Options
             {
                 StringBuilder sb = new StringBuilder(100);
                 NativeMethods.GetTimeFormat(
-                    1024,
-                    2,
+                    NativeMethods.LOCALE_USER_DEFAULT,
+                    NativeMethods.TIME_NOSECONDS,
                     IntPtr.Zero, IntPtr.Zero, sb, 100);
                 timeStamp = sb.ToString();
             }
