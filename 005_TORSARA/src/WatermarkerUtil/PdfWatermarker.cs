@@ -83,47 +83,47 @@ namespace TORSARA.WatermarkerUtil
 					g.DrawString(options.TextWaterMarker.Text, f, brush, 0, 0);
 					f.Dispose();
 					brush.Dispose();
-					Bitmap yBmp;
+					Bitmap rotatedBmp;
 					// At plus or minus 45 the sign is flipped before rotating; every other angle
 					// is passed through unchanged.
 					if (Math.Abs(options.TextWaterMarker.Angle) == 45)
 					{
-						yBmp = this.GetRotateBitmap(newBmp, -1 * options.TextWaterMarker.Angle);
+						rotatedBmp = this.GetRotateBitmap(newBmp, -1 * options.TextWaterMarker.Angle);
 					}
 					else
-						yBmp = this.GetRotateBitmap(newBmp, options.TextWaterMarker.Angle);
+						rotatedBmp = this.GetRotateBitmap(newBmp, options.TextWaterMarker.Angle);
 					newBmp.Dispose();
 					g.Dispose();
 					using (MemoryStream textMs = new MemoryStream())
 					{
-						yBmp.Save(textMs, ImageFormat.Png);
+						rotatedBmp.Save(textMs, ImageFormat.Png);
 						// The PNG is written to the stream first, so the position is reset to make
 						// each ImageStamp read it from the start.
 						textMs.Position = 0;
 						SquaredPosition position = options.TextWaterMarker.Position;
-						IQuadrant ramQuadrant = this.GetQuadrant(position);
+						IQuadrant quadrant = this.GetQuadrant(position);
 						// The quadrant receives the absolute angle only, so -45 and 45 are placed
 						// the same way.
-						ramQuadrant.SetDirection(Math.Abs((int)options.TextWaterMarker.Angle));
-						ramQuadrant.SetFontSize(yBmp.Width, yBmp.Height);
+						quadrant.SetDirection(Math.Abs((int)options.TextWaterMarker.Angle));
+						quadrant.SetFontSize(rotatedBmp.Width, rotatedBmp.Height);
 						// Grid cell size comes from page 1 only, so pages of a different size are
 						// stamped using page 1's layout.
-						ramQuadrant.SetSize((int)(pdfDocument.Pages[1].Rect.Width / 3), (int)(pdfDocument.Pages[1].Rect.Height / 3));
-						ramQuadrant.SetTextLength(options.TextWaterMarker.Text.Length);
-						ramQuadrant.SetType(WMRK_TYPE.PDF);
+						quadrant.SetSize((int)(pdfDocument.Pages[1].Rect.Width / 3), (int)(pdfDocument.Pages[1].Rect.Height / 3));
+						quadrant.SetTextLength(options.TextWaterMarker.Text.Length);
+						quadrant.SetType(WMRK_TYPE.PDF);
 						foreach (Page page in pdfDocument.Pages)
 						{
 							// A new stamp is built for every page, and all of them read the same
 							// PNG stream.
 							ImageStamp stamp = new ImageStamp(textMs);
 							stamp.Opacity = options.TextWaterMarker.Opacity;
-							stamp.XIndent = ramQuadrant.GetStartPoint().X;
-							stamp.YIndent = ramQuadrant.GetStartPoint().Y;
-							stamp.Zoom = ramQuadrant.GetZoom();
+							stamp.XIndent = quadrant.GetStartPoint().X;
+							stamp.YIndent = quadrant.GetStartPoint().Y;
+							stamp.Zoom = quadrant.GetZoom();
 							page.AddStamp(stamp);
 						}
 					}
-					yBmp.Dispose();
+					rotatedBmp.Dispose();
 				}
 
 				//保存文档
