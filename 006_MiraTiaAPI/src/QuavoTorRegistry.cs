@@ -54,13 +54,13 @@ namespace MiraTia.API
                 // A stored name that fails validation or includes a path is reported as null
                 // rather than returned.
                 string name = GetRegistryValue(Registry.CurrentUser, COURIER_PATH, "DefaultZipName"); 
-                return (int)Misc.ValidateFilespec(name, ValidateFileFlag.VFNF_NO_PATH) == 0? name : null; 
+                return Misc.ValidateFilespec(name, ValidateFileFlag.VFNF_NO_PATH) == 0? name : null; 
             }
             set
             {
                 // Invalid names or names with a path are dropped silently, and the previous value
                 // stays.
-                if ((int)Misc.ValidateFilespec(value, ValidateFileFlag.VFNF_NO_PATH) == 0)
+                if (Misc.ValidateFilespec(value, ValidateFileFlag.VFNF_NO_PATH) == 0)
                 {
                     SetRegistryValue(Registry.CurrentUser, COURIER_PATH, "DefaultZipName", value);
                 }
