@@ -208,9 +208,9 @@ namespace ObvoRia
 
                 if (ar.OK)
                 {
-                    // The session hash is the SHA-512 of the temporary salt combined with the
+                    // The session hash is the SHA-256 of the temporary salt combined with the
                     // account hash, matching what PermSaltCompleted stores.
-                    string sha_hash = MakeHash.QJSha512HashString(ar.TemporarySalt, acct_hash);
+                    string sha_hash = MakeHash.QJSha256HashString(ar.TemporarySalt, acct_hash);
                     Login(ar.SessionID, sha_hash, sls);
                 }
                 else
@@ -327,9 +327,9 @@ namespace ObvoRia
                 {
                     SessionInfo si = GetSessionInfo(usr);
 
-                    // The account hash is the SHA-512 of the permanent salt and the password; it
+                    // The account hash is the SHA-256 of the permanent salt and the password; it
                     // is both returned to the caller and cached for later logins.
-                    byte[] hash = MakeHash.QJSha512HashBytes(apsr.PermanentSalt, password); 
+                    byte[] hash = MakeHash.QJSha256HashBytes(apsr.PermanentSalt, password); 
 
                     pe.AccountHash = hash;
                     si.AccountHash = hash;
@@ -338,7 +338,7 @@ namespace ObvoRia
                     // so the next login can skip fetching one.
                     if (!string.IsNullOrEmpty(apsr.TemporarySalt))
                     {
-                        si.SetSessionID(apsr.SessionID, MakeHash.QJSha512HashBytes(apsr.TemporarySalt, hash));
+                        si.SetSessionID(apsr.SessionID, MakeHash.QJSha256HashBytes(apsr.TemporarySalt, hash));
                     }
                 }
 

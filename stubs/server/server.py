@@ -36,7 +36,7 @@ def b64np(data):
 
 
 def salted(salt, value):
-    """SHA-256 of the UTF-8 salt followed by the UTF-8 value, as the client's QJSha512HashBytes."""
+    """SHA-256 of the UTF-8 salt followed by the UTF-8 value, as the client's QJSha256HashBytes."""
     return hashlib.sha256(salt.encode() + value.encode()).digest()
 
 

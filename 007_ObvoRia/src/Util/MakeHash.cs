@@ -17,21 +17,21 @@ namespace ObvoRia.Util {
 			return r;
 		}
 
-		internal static string QJSha512HashString(string salt, byte[] bytes)
+		internal static string QJSha256HashString(string salt, byte[] bytes)
 		{
-			return MakeHashString(QJSha512HashBytes(salt, MakeHashString(bytes)));
+			return MakeHashString(QJSha256HashBytes(salt, MakeHashString(bytes)));
 		}
 
-		internal static byte[] QJSha512HashBytes(string salt, byte[] bytes)
+		internal static byte[] QJSha256HashBytes(string salt, byte[] bytes)
 		{
-			return QJSha512HashBytes(salt, MakeHashString(bytes));
+			return QJSha256HashBytes(salt, MakeHashString(bytes));
 		}
 
 		/// <summary>
 		/// Hashes the UTF-8 salt followed by the UTF-8 value as a single SHA-256 stream and returns
 		/// 32 bytes. The output buffer only receives the copied salt bytes.
 		/// </summary>
-		internal static byte[] QJSha512HashBytes(string salt, string value)
+		internal static byte[] QJSha256HashBytes(string salt, string value)
 		{
 			SHA256 sha = SHA256.Create();
 			var dataToHashb = UTF8Encoding.UTF8.GetBytes(salt);
