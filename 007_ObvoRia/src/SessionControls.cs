@@ -252,7 +252,7 @@ namespace ObvoRia
             si.Clear(null);
         }
 
-        EventHandler<PermSaltEventArgs> em;
+        EventHandler<PermSaltEventArgs> accountHashHandlers;
 
         public event EventHandler<PermSaltEventArgs> GetAccountHashComplete
         {
@@ -260,28 +260,28 @@ namespace ObvoRia
             {
                 // Lock-free add: the combined delegate is published only if no other thread
                 // changed the list meanwhile; otherwise it retries with the newer value.
-                EventHandler<PermSaltEventArgs> handler = em;
+                EventHandler<PermSaltEventArgs> handler = accountHashHandlers;
 
                 EventHandler<PermSaltEventArgs> comparand;
                 do
                 {
                     comparand = handler;
-                    EventHandler<PermSaltEventArgs> value2 = (EventHandler<PermSaltEventArgs>)Delegate.Combine(comparand, value);
-                    handler = Interlocked.CompareExchange(ref em, value2, comparand);
+                    EventHandler<PermSaltEventArgs> combined = (EventHandler<PermSaltEventArgs>)Delegate.Combine(comparand, value);
+                    handler = Interlocked.CompareExchange(ref accountHashHandlers, combined, comparand);
                 }
                 while (handler != comparand);
             }
             remove
             {
                 // Same compare-and-swap loop as add, so concurrent removals never lose an update.
-                EventHandler<PermSaltEventArgs> handler = em;
+                EventHandler<PermSaltEventArgs> handler = accountHashHandlers;
 
                 EventHandler<PermSaltEventArgs> comparand;
                 do
                 {
                     comparand = handler;
-                    EventHandler<PermSaltEventArgs> value2 = (EventHandler<PermSaltEventArgs>)Delegate.Remove(comparand, value);
-                    handler = Interlocked.CompareExchange(ref em, value2, comparand);
+                    EventHandler<PermSaltEventArgs> removed = (EventHandler<PermSaltEventArgs>)Delegate.Remove(comparand, value);
+                    handler = Interlocked.CompareExchange(ref accountHashHandlers, removed, comparand);
                 }
                 while (handler != comparand);
             }
@@ -359,7 +359,7 @@ namespace ObvoRia
 
         public void onGetAccountHashComplete(PermSaltEventArgs args)
         {
-            Events.Raise<PermSaltEventArgs>(this, args, em);
+            Events.Raise<PermSaltEventArgs>(this, args, accountHashHandlers);
         }
 
         #endregion

@@ -218,10 +218,10 @@ namespace ObvoRia.Comm
             string val = string.Empty;
             if (cc != null)
             {
-                Cookie foo = cc[cn];
-                if (foo != null)
+                Cookie cookie = cc[cn];
+                if (cookie != null)
                 {
-                    val = foo.Value;
+                    val = cookie.Value;
                 }
             }
             return val;
