@@ -222,7 +222,7 @@ namespace ObvoRia.Comm
         else if (_TransmitStream != null)
         {
           Streams.Transfer(_TransmitStream, requestStream,
-            BLOCK_SIZE, (IWebCallStatus)this);
+            BLOCK_SIZE, this);
         }
         // Closing sends the body; any error it raises is recorded before the response is
         // requested.
